@@ -1,0 +1,4 @@
+namespace DaldeLor.MassProduction
+{
+    public delegate void ManualMassProductionWindowClosing(object source);
+}
