@@ -122,6 +122,10 @@ namespace DaldeLor
         public const String kWiFiFirmwareMD5 = "kWiFiFirmwareMD5";
         public const String kIPAddress = "192.168.1.1";
         public const Int32 kPortNumber = 2001;
+        public const String kIPAddressKey = "kIPAddress";
+        public const String kPortNumberKey = "kPortNumber";
+        public const String kUpdateServerURLKey = "kUpdateServerURL";
+        public const String kUpdateServerURL = "http://updates.example/DSPCloud/DSP_api/";
         public const String kWiFiSSIDRoot = "IXVEVIK-MELMEDEX";
         public const String kLastWiFiFirmware = "kLastWiFiFirmware";
         public const String kWiFiFirmwareName = "wSerivice.apw";

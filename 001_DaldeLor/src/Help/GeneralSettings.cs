@@ -9,6 +9,8 @@ using PelriLor.Help;
 
 namespace DaldeLor.Help
 {
+    public delegate void DSPCultureDidChange();
+
     public class DSPCultures
     {
 
@@ -16,7 +18,6 @@ namespace DaldeLor.Help
         private System.Globalization.CultureInfo currentCulture;
         private List<System.Globalization.CultureInfo> availableCultures;
         private System.Globalization.CultureInfo originalCulture;
-        public delegate void DSPCultureDidChange();
         public event DSPCultureDidChange cultureChangeEvent = null;
         public static DSPCultures GetInstance()
         {
@@ -220,7 +221,7 @@ namespace DaldeLor.Help
         private void readSettingsFile()
         {
             string encSettings = System.IO.File.ReadAllText(settingsFilePath());
-            string accSettings = BinaryEncDec.Decrypt(encSettings, "");
+            string accSettings = BinaryEncDec.Decrypt(encSettings, "ryojvlzmdalyglrj");
             System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
             settings = serializer.Deserialize<Dictionary<string, object>>(accSettings);
         }

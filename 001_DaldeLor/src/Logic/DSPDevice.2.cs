@@ -4,7 +4,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Web.Script.Serialization;
-using System.Windows;
+using MessageBox = System.Windows.Forms.MessageBox;
+using MessageBoxButton = System.Windows.Forms.MessageBoxButtons;
+using MessageBoxImage = System.Windows.Forms.MessageBoxIcon;
+using MessageBoxResult = System.Windows.Forms.DialogResult;
 using DaldeLor.Logic.Channels;
 using DaldeLor.Logic.Connection;
 using DaldeLor.Logic.Filters;
@@ -759,7 +762,7 @@ namespace DaldeLor.Logic
                 MessageBoxButton button = MessageBoxButton.OK;
                 MessageBoxImage icon = MessageBoxImage.Warning;
                 var value = string.Format("Invalid configuration. (DEBUG: Error:{0}", exception.Message);
-                MessageBoxResult result = System.Windows.MessageBox.Show(value.ToString(), "Error", button, icon);
+                MessageBoxResult result = MessageBox.Show(value.ToString(), "Error", button, icon);
             
                 Console.WriteLine(exception.ToString());
             }

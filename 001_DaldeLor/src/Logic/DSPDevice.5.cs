@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DaldeLor.Logic.Filters;
 using DaldeLor.Logic.Connection;
+using xOver = DaldeLor.Logic.Filters.xOver;
 
 namespace DaldeLor.Logic
 {

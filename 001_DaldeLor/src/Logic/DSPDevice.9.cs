@@ -1,7 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Windows;
+using MessageBox = System.Windows.Forms.MessageBox;
+using MessageBoxButton = System.Windows.Forms.MessageBoxButtons;
+using MessageBoxImage = System.Windows.Forms.MessageBoxIcon;
+using MessageBoxResult = System.Windows.Forms.DialogResult;
 
 namespace DaldeLor.Logic
 {

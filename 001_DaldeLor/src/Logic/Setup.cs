@@ -7,11 +7,9 @@ using System.Windows;
 using System.Windows.Threading;
 using DaldeLor.Help;
 using DaldeLor.Logic.Channels;
-using DaldeLor.Logic.Devices;
 using DaldeLor.Logic.Filters;
 using DaldeLor.Logic.Filters.EQs;
 using DaldeLor.Logic.Inputs;
-using DaldeLor.Logic.Setups;
 
 namespace DaldeLor.Logic
 {
@@ -148,7 +146,7 @@ namespace DaldeLor.Logic
 			configuration.Add("inputs", inputsList);
 
 			var channels = new ArrayList();
-			foreach (var channel in DSPDevice.GetInstance().Channels)
+			foreach (Channel channel in DSPDevice.GetInstance().Channels)
 			{
 				var data = new Dictionary<string, object>();
 				data.Add("id", channel.ChannelTag);

@@ -4,8 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO.Ports;
-using System.Windows;
-using DaldeLor.Protocol.Serial;
+using MessageBox = System.Windows.Forms.MessageBox;
+using MessageBoxButton = System.Windows.Forms.MessageBoxButtons;
+using MessageBoxImage = System.Windows.Forms.MessageBoxIcon;
+using MessageBoxResult = System.Windows.Forms.DialogResult;
 using DaldeLor.Logic;
 using DaldeLor.Logic.Inputs;
 using DaldeLor.Logic.Channels;
@@ -621,7 +623,7 @@ namespace DaldeLor.Logic.Connection.States
                 MessageBoxImage image = MessageBoxImage.Warning;
 
                 string messageBoxText = Help.LocalizerStrings.LocalizeString("Invalid data from DSP. Do you want to reset this slot?", "Disconnect?");
-                MessageBoxResult response = System.Windows.MessageBox.Show(messageBoxText, DSPDevice.GetDeviceName(), button, image);
+                MessageBoxResult response = MessageBox.Show(messageBoxText, DSPDevice.GetDeviceName(), button, image);
 
                 if (response == MessageBoxResult.Yes)
                 {
