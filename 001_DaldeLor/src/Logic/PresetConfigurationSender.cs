@@ -445,6 +445,9 @@ namespace DaldeLor.Logic {
                         type = BesselType.GetInstance();
                         break;
                     case 3:
+                        type = ChebyshevType.GetInstance();
+                        break;
+                    case 4:
                         type = LinkwitzType.GetInstance();
                         break;
                     default:
@@ -584,6 +587,9 @@ namespace DaldeLor.Logic {
                         type = BesselType.GetInstance();
                         break;
                     case 3:
+                        type = ChebyshevType.GetInstance();
+                        break;
+                    case 4:
                         type = LinkwitzType.GetInstance();
                         break;
                     default:
