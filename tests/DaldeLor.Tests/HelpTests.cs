@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Web.Script.Serialization;
+using DaldeLor.Help;
+using DaldeLor.Logic;
+using PelriLor.Help;
+using Xunit;
+
+namespace DaldeLor.Tests
+{
+    public class HelpTests
+    {
+        [Fact]
+        public void LocalizeStringUsesTheCurrentCultureThenTheDefaultThenTheKey()
+        {
+            LocalizerStrings.DefaultLocalizedString = "\"Preset\" = \"Preset\";\n\"Slot %d of %@\" = \"Slot %d of %@\";";
+            LocalizerStrings.InitializeLocalizedString("de-DE", "/* German */\n\"Preset\" = \"Voreinstellung\";\n\"Say \\\"hi\\\"\" = \"Sag \\\"hallo\\\"\";");
+            DSPCultures cultures = DSPCultures.GetInstance();
+            CultureInfo previous = cultures.CurrentCulture;
+            try
+            {
+                cultures.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal("Voreinstellung", LocalizerStrings.LocalizeString("Preset", "comment"));
+                Assert.Equal("Sag \"hallo\"", LocalizerStrings.LocalizeString("Say \"hi\"", "comment"));
+                Assert.Equal("Slot 3 of A", string.Format(LocalizerStrings.LocalizeString("Slot %d of %@", "comment"), 3, "A"));
+                Assert.Equal("Unknown {0}", LocalizerStrings.LocalizeString("Unknown %@", "comment"));
+
+                cultures.CurrentCulture = new CultureInfo("en-US");
+                Assert.Equal("Preset", LocalizerStrings.LocalizeString("Preset", "comment"));
+            }
+            finally
+            {
+                cultures.CurrentCulture = previous;
+            }
+        }
+
+        [Fact]
+        public void ASettingIsReadBackByANewSettingsInstance()
+        {
+            DSPGeneralSettings.GetInstance().setIntForKey("testReadBack", 42);
+
+            Assert.Equal(42, new DSPGeneralSettings().intForKey("testReadBack", 0));
+        }
+
+        [Fact]
+        public void AnExportedPresetIsReadBackByTheImportPath()
+        {
+            DSPDevice device = TestDevice.Fresh(DSPDeviceEnum.IXVEVIK_E800);
+            Dictionary<string, object> json = device.getCurrentConfiguration();
+            ((Dictionary<string, object>)json["info"])["title"] = "Export test";
+
+            Assert.True(FileSystemManager.ExportSetup(json));
+
+            string text = File.ReadAllText(Path.Combine(FileSystemManager.ExportPath(), "Export test.apnpr"));
+            Dictionary<string, dynamic> imported = new JavaScriptSerializer().Deserialize<Dictionary<string, dynamic>>(BinaryEncDec.Decrypt(text, ""));
+            Setup.ValidateConfiguration(imported);
+            Assert.Equal("Export test", imported["info"]["title"]);
+        }
+
+        [Fact]
+        public void APrivatePresetWithoutCertificateCannotBeChanged()
+        {
+            Setup setup = new Setup(new Dictionary<string, object>());
+            Assert.True(setup.areChangesAllowed());
+
+            setup.IsPrivate = true;
+            setup.OwnerId = "0123456789abcdef0123456789abcdef";
+
+            Assert.False(setup.areChangesAllowed());
+        }
+    }
+}
