@@ -6,7 +6,7 @@ namespace DaldeLor.Help
 {
     // String tables keyed by culture name. A table's text is a list of lines of the form
     //   "key" = "value";
-    // with \" \n and \\ escapes; other lines are ignored.
+    // with \" \r \n and \\ escapes; other lines are ignored.
     public static class LocalizerStrings
     {
         private static readonly Regex entryPattern = new Regex("\"((?:[^\"\\\\]|\\\\.)*)\"\\s*=\\s*\"((?:[^\"\\\\]|\\\\.)*)\"\\s*;");
@@ -59,7 +59,7 @@ namespace DaldeLor.Help
                 if (s[i] == '\\' && i + 1 < s.Length)
                 {
                     i++;
-                    sb.Append(s[i] == 'n' ? '\n' : s[i]);
+                    sb.Append(s[i] == 'n' ? '\n' : s[i] == 'r' ? '\r' : s[i]);
                 }
                 else
                     sb.Append(s[i]);
