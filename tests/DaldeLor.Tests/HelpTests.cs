@@ -58,6 +58,26 @@ namespace DaldeLor.Tests
             Assert.Equal("Export test", imported["info"]["title"]);
         }
 
+        [Theory]
+        [InlineData("routing", 100, true)]
+        [InlineData("routing", 101, false)]
+        [InlineData("usbRouting", 101, false)]
+        [InlineData("toslinkRouting", 101, false)]
+        public void ValidateConfigurationRejectsARoutingRowAboveOneHundred(string key, int rowSum, bool valid)
+        {
+            DSPDevice device = TestDevice.Fresh(DSPDeviceEnum.IXVEVIK_E800);
+            string text = new JavaScriptSerializer().Serialize(device.getCurrentConfiguration());
+            Dictionary<string, object> json = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(text);
+            System.Collections.ArrayList row = (System.Collections.ArrayList)((System.Collections.ArrayList)((Dictionary<string, object>)json["configuration"])[key])[0];
+            row[0] = rowSum - 1;
+            row[1] = 1;
+
+            if (valid)
+                Setup.ValidateConfiguration(json);
+            else
+                Assert.ThrowsAny<System.Exception>(() => Setup.ValidateConfiguration(json));
+        }
+
         [Fact]
         public void APrivatePresetWithoutCertificateCannotBeChanged()
         {
