@@ -268,7 +268,7 @@ namespace ELTETO
         {
             VTVersionTracker tracker = VTVersionTracker.Tracker();
             tracker.trackerEvent += tracker_trackerEvent;
-            VTVersionTracker.BeginTrackingVersion("APN_ELTETO_win.php", "http://updates.example/DSPCloud/DSP_api/", 30);
+            VTVersionTracker.BeginTrackingVersion("APN_ELTETO_win.php", DSPGeneralSettings.GetInstance().stringForKey(Constants.kUpdateServerURLKey, Constants.kUpdateServerURL), 30);
             
         }
 

@@ -789,7 +789,7 @@ namespace DaldeLor.Logic
             {
                 if (Help.Helper.checkConnection())
                 {
-                    String URL = "https://updates.example/DSPCloud/DSP_api/device.php?c=statusUpdate&serial=" + this.serialString + "&fw=" + this.firmware;
+                    String URL = DSPGeneralSettings.GetInstance().stringForKey(Constants.kUpdateServerURLKey, Constants.kUpdateServerURL) + "device.php?c=statusUpdate&serial=" + this.serialString + "&fw=" + this.firmware;
                     WebRequest request = WebRequest.Create(URL);
                     WebResponse response = request.GetResponse();
                     Stream streamResponse = response.GetResponseStream();

@@ -438,7 +438,7 @@ namespace DaldeLor.Logic
         {
             try
             {
-                remoteFWVersion = VTVersion.LastestRemoteVersion("DALRELIO_ELTETO_WiFiModule.php", "http://updates.example/DSPCloud/DSP_api/");
+                remoteFWVersion = VTVersion.LastestRemoteVersion("DALRELIO_ELTETO_WiFiModule.php", DSPGeneralSettings.GetInstance().stringForKey(Constants.kUpdateServerURLKey, Constants.kUpdateServerURL));
                 if (remoteFWVersion != null)
                 {
                     string local = DSPGeneralSettings.GetInstance().stringForKey("kLastWiFiFirmware", "0.0");
