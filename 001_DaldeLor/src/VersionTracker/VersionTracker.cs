@@ -14,6 +14,15 @@ namespace DaldeLor.VersionTracker
         VTVersionTrackerStateUnknown = 0,
         VTVersionTrackerStateOK = 1,
         VTVersionTrackerStateOutdated = 2,
-        VTVersionTrackerStateDeprecated = 3
+        VTVersionTrackerStateDeprecated = 3,
+
+        // Front-end names of the same values. The settings page hides its new-software notice
+        // for hasNewVersion and finishCheck: the app has the newest version, or no check has
+        // finished yet.
+        VTVersionTrackerStateOk = VTVersionTrackerStateOK,
+        VTVersionTrackerStateMandatory = VTVersionTrackerStateDeprecated,
+        VTVersionTrackerStateOptional = VTVersionTrackerStateOutdated,
+        hasNewVersion = VTVersionTrackerStateOK,
+        finishCheck = VTVersionTrackerStateUnknown
     }
 }
