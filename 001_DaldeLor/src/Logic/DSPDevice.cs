@@ -696,10 +696,9 @@ namespace DaldeLor.Logic
             {
                 if (fwInfo != null)
                 {
-                    // This uses the indexer, not ContainsKey, so it throws KeyNotFoundException
-                    // when updateStatus stored no "local" entry. If the current UI language has no
-                    // localized link, the generic link is used.
-                    if (fwInfo["local"] != null)
+                    // Without a "local" entry from updateStatus, or when the current UI language
+                    // has no localized link, the generic link is used.
+                    if (fwInfo.ContainsKey("local"))
                     {
                         Dictionary<String, Object> localData = (Dictionary<String, Object>)fwInfo["local"];
                         if (localData.ContainsKey(DSPCultures.GetInstance().CurrentCulture.TwoLetterISOLanguageName))
