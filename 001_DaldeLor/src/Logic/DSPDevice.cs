@@ -696,10 +696,9 @@ namespace DaldeLor.Logic
             {
                 if (fwInfo != null)
                 {
-                    // This uses the indexer, not ContainsKey, so it throws KeyNotFoundException
-                    // when updateStatus stored no "local" entry. If the current UI language has no
-                    // localized link, the generic link is used.
-                    if (fwInfo["local"] != null)
+                    // Without a "local" entry from updateStatus, or when the current UI language
+                    // has no localized link, the generic link is used.
+                    if (fwInfo.ContainsKey("local"))
                     {
                         Dictionary<String, Object> localData = (Dictionary<String, Object>)fwInfo["local"];
                         if (localData.ContainsKey(DSPCultures.GetInstance().CurrentCulture.TwoLetterISOLanguageName))
@@ -789,7 +788,7 @@ namespace DaldeLor.Logic
             {
                 if (Help.Helper.checkConnection())
                 {
-                    String URL = "https://updates.example/DSPCloud/DSP_api/device.php?c=statusUpdate&serial=" + this.serialString + "&fw=" + this.firmware;
+                    String URL = DSPGeneralSettings.GetInstance().stringForKey(Constants.kUpdateServerURLKey, Constants.kUpdateServerURL) + "device.php?c=statusUpdate&serial=" + this.serialString + "&fw=" + this.firmware;
                     WebRequest request = WebRequest.Create(URL);
                     WebResponse response = request.GetResponse();
                     Stream streamResponse = response.GetResponseStream();
