@@ -93,30 +93,30 @@ namespace DaldeLor
         public const String KeyI = "KEYI_PLACEHOLDER";
         public const String KeyII = "KEYII_PLACEHOLDER_00000000000000";
         public static System.Drawing.Color kBodeLabelWhiteColor = System.Drawing.Color.FromArgb(255, 222, 229, 236);
-        public static Color kLabelWhiteColor = Color.FromArgb(255, 222, 229, 236); //For H style font color
-        public static Color kLabelChannelSelectedColor = Color.FromArgb(255, 255, 243, 215); //For H style channel label color
-        public static Color kLabelChannelNotSelectedColor = Color.FromArgb(255, 125, 137, 148); //For H style channel label color
-        public static Color kLabelPresetSelectedColor = Color.FromArgb(255, 165, 179, 192);
-        public static Color kLabelPresetNotSelectedColor = Color.FromArgb(255, 93, 104, 120);
-        public static Color kGradientDarkColor = Color.FromArgb(255, 162, 100, 13); //For H style gradient label color
-        public static Color kGradientLightColor = Color.FromArgb(255, 217, 169, 65); //For H style gradient label color
-        public static Color kSelectedGradientColor = Color.FromArgb(255, 255, 10, 13);
-        public static Color kBackgroundGradientColor1 = Color.FromArgb(255, 26, 26, 26); //First bacground color gradient
-        public static Color kBackgroundGradientColor2 = Color.FromArgb(255, 24, 24, 24); //Second bacground color gradient
-        public static Color kDisplayBackgroundGradientColor1 = Color.FromArgb(255, 15, 17, 19); //First background color display gradient
-        public static Color kDisplayBackgroundGradientColor2 = Color.FromArgb(255, 24, 28, 33); //Second background color display gradient
-        public static Color kDisplayBackgroundGradientColor3 = Color.FromArgb(255, 21, 24, 27); //Third background color display gradient
+        public static Color kLabelWhiteColor => Color.FromArgb(255, 222, 229, 236); //For H style font color
+        public static Color kLabelChannelSelectedColor => Color.FromArgb(255, 255, 243, 215); //For H style channel label color
+        public static Color kLabelChannelNotSelectedColor => Color.FromArgb(255, 125, 137, 148); //For H style channel label color
+        public static Color kLabelPresetSelectedColor => Color.FromArgb(255, 165, 179, 192);
+        public static Color kLabelPresetNotSelectedColor => Color.FromArgb(255, 93, 104, 120);
+        public static Color kGradientDarkColor => Color.FromArgb(255, 162, 100, 13); //For H style gradient label color
+        public static Color kGradientLightColor => Color.FromArgb(255, 217, 169, 65); //For H style gradient label color
+        public static Color kSelectedGradientColor => Color.FromArgb(255, 255, 10, 13);
+        public static Color kBackgroundGradientColor1 => Color.FromArgb(255, 26, 26, 26); //First bacground color gradient
+        public static Color kBackgroundGradientColor2 => Color.FromArgb(255, 24, 24, 24); //Second bacground color gradient
+        public static Color kDisplayBackgroundGradientColor1 => Color.FromArgb(255, 15, 17, 19); //First background color display gradient
+        public static Color kDisplayBackgroundGradientColor2 => Color.FromArgb(255, 24, 28, 33); //Second background color display gradient
+        public static Color kDisplayBackgroundGradientColor3 => Color.FromArgb(255, 21, 24, 27); //Third background color display gradient
 
         //Colors palett example
-        public static Color kEltarenColorLightBlue = Color.FromArgb(255,0,253,255);
-        public static Color kEltarenColorLightBlueBorder = Color.FromArgb(255, 0, 100, 100);
-        public static Color kEltarenColorFontDay = Color.FromArgb(255,1,1,1);
-        public static Color kEltarenColorFontNight = Color.FromArgb(255,238,238,238);
-        public static Color kEltarenColorButtonFont = Color.FromArgb(255,170,170,170);
-        public static Color kEltarenColorFontActiviItem = Color.FromArgb(255,238,238,238);
-        public static Color kEltarenColorFontNotActiviItem = Color.FromArgb(255,100,100,100);
-        public static Color kEltarenColorBackgroundWaitingNight = Color.FromArgb(255, 50, 50, 50);
-        public static Color kEltarenColorBackgroundWaitingDay = Color.FromArgb(255, 100, 100, 100);
+        public static Color kEltarenColorLightBlue => Color.FromArgb(255,0,253,255);
+        public static Color kEltarenColorLightBlueBorder => Color.FromArgb(255, 0, 100, 100);
+        public static Color kEltarenColorFontDay => Color.FromArgb(255,1,1,1);
+        public static Color kEltarenColorFontNight => Color.FromArgb(255,238,238,238);
+        public static Color kEltarenColorButtonFont => Color.FromArgb(255,170,170,170);
+        public static Color kEltarenColorFontActiviItem => Color.FromArgb(255,238,238,238);
+        public static Color kEltarenColorFontNotActiviItem => Color.FromArgb(255,100,100,100);
+        public static Color kEltarenColorBackgroundWaitingNight => Color.FromArgb(255, 50, 50, 50);
+        public static Color kEltarenColorBackgroundWaitingDay => Color.FromArgb(255, 100, 100, 100);
 
         //MARK: HIDDEN DEVICE APP
         public const String kWiFiFirmwareMD5 = "kWiFiFirmwareMD5";
