@@ -127,6 +127,7 @@ namespace DaldeLor
         public const String kUpdateServerURLKey = "kUpdateServerURL";
         public const String kUpdateServerURL = "http://updates.example/DSPCloud/DSP_api/";
         public const String kWiFiSSIDRoot = "IXVEVIK-MELMEDEX";
+        public const String kWiFiModuleAddressKey = "kWiFiModuleAddress";
         public const String kLastWiFiFirmware = "kLastWiFiFirmware";
         public const String kWiFiFirmwareName = "wSerivice.apw";
         public const String kSettingsFileExtention = ".dalrelio";

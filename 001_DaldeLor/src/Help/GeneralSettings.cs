@@ -281,7 +281,7 @@ namespace DaldeLor.Help
         public int intForKey(string key, int defaultValue)
         {
             if (settings.ContainsKey(key))
-                return Convert.ToInt16(settings[key]);
+                return Convert.ToInt32(settings[key]);
             else
                 return defaultValue;
         }

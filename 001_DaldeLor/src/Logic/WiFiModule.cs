@@ -131,6 +131,9 @@ namespace DaldeLor.Logic
 
         public string getModuleIPAddress()
         {
+            string moduleAddress = DSPGeneralSettings.GetInstance().stringForKey(Constants.kWiFiModuleAddressKey, null);
+            if (!string.IsNullOrEmpty(moduleAddress))
+                return moduleAddress;
             IPAddress add = getIPAddress();
             if (add != null)
             {
@@ -653,7 +656,7 @@ namespace DaldeLor.Logic
         {
             try
             {
-                WebRequest request = WebRequest.Create("http://192.168.1.1/ver");
+                WebRequest request = WebRequest.Create("http://" + getModuleIPAddress() + "/ver");
                 request.Timeout = 5000;
 
                 WebResponse response = request.GetResponse();

@@ -251,7 +251,7 @@ namespace DaldeLor.Logic.Connection
 
         private void initSocket()
         {
-            dspSocket = new DSPSocket("192.168.1.1", 2001);
+            dspSocket = new DSPSocket(DSPGeneralSettings.GetInstance().stringForKey(Constants.kIPAddressKey, Constants.kIPAddress), DSPGeneralSettings.GetInstance().intForKey(Constants.kPortNumberKey, Constants.kPortNumber));
             dspSocket.streamEvent += new DSPSocketStreamEvent(dspSocket_streamEvent);
         }
 
