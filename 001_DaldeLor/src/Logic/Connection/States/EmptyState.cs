@@ -28,11 +28,11 @@ namespace DaldeLor.Logic.Connection.States
                     _subject.removeCurrentCommandFromTail();
                 }
                 break;
-                case CommandType.DeleteSlot:
+                case CommandType.KeepAliveCommand:
                 {
                     _subject.removeCurrentCommandFromTail();
 
-                    //arrivata risposto cancellazione slot
+                    //arrivata risposta al keepalive di readSetupForSlotFromRemote
                     //leggo le configurazioni da DSP
                     ConfigurationGrabberState newState = new ConfigurationGrabberState();
                     newState.SlotNumber = -1;
