@@ -186,7 +186,7 @@ namespace DaldeLor.Logic
 
                 foreach (Channel c in channels)
                 {
-                    arr[c.ChannelTag] = c.OutputLevel;
+                    arr[c.ChannelTag] = c.FreeOutputLevel;
                 }
 
                 arr[aChannel.ChannelTag] = value;
