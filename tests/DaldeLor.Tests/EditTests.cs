@@ -144,6 +144,15 @@ namespace DaldeLor.Tests
         }
 
         [Fact]
+        public void ChannelDefault()
+        {
+            Channel ch = Ch(4);
+            Edit(() => device.changeChannelOutputLevel(ch, -20, O()), () => ch.OutputLevel == -20);
+            Edit(() => device.muteChannel(ch, true), () => ch.Mute);
+            Edit(() => device.defaultConfigurationForChannel(ch), () => Live(0x21)[4] == 0 && Set(0x22)[4] == 0 && Live(0x30)[4 * 6 + 4] == 2 && ch.OutputLevel == 0 && !ch.Mute && ch.HighPassFilter.Slope == 12);
+        }
+
+        [Fact]
         public void VolumeEdits()
         {
             Edit(() => device.changeMasterVolume(-30, O()), () => Set(0x23)[0] == 30 && device.MasterVolume == -30);

@@ -4,6 +4,7 @@ using System.Linq;
 using DaldeLor.Logic;
 using DaldeLor.Logic.Channels;
 using DaldeLor.Logic.Connection;
+using DaldeLor.Logic.Filters;
 using DspStandIn;
 using Newtonsoft.Json;
 using Xunit;
@@ -37,6 +38,9 @@ namespace DaldeLor.Tests
             channel["outlevel"] = -9;
             ((Dictionary<string, object>)((ArrayList)channel["eqs"])[10])["gain"] = 4;
             ((Dictionary<string, object>)((ArrayList)configuration["inputs"])[2])["value"] = -4;
+            var lowPass = (Dictionary<string, object>)channel["lpf"];
+            lowPass["cutoff"] = 1000;
+            lowPass["slope"] = 18;
             device.getSetupWithTag(1).SetupJSON = json;
 
             PresetConfigurationSender.SendJSONConfigurationToDSP(json);
@@ -46,9 +50,11 @@ namespace DaldeLor.Tests
             Assert.Equal(9, s.Dsp.Live[0x21][3]);
             Assert.Equal(61 + 4, s.Dsp.Live[0x40][(30 * 3 + 10) * 3 + 2]);
             Assert.Equal(4, s.Dsp.Live[0x11][2]);
+            Assert.Equal(new byte[] { 1, 3, (byte)(Filter.StepForFc(1000) + 1) }, s.Dsp.Live[0x30].Skip(3 * 6).Take(3).ToArray());
             Assert.Equal(-9, Ch(3).OutputLevel);
             Assert.Equal(4, Ch(3).Bands[10].BandGain);
             Assert.Equal(-4, device.getAttenuationForChannel(2));
+            Assert.Equal(1000, Ch(3).LowPassFilter.Fc);
         }
 
         [Fact]
