@@ -4,7 +4,6 @@
  * read-only property. A helper turns an axis range into one label string per separator.
  */
 using LiveCharts;
-using LiveCharts.Defaults;
 using LiveCharts.Wpf;
 using System;
 using System.Collections.Generic;

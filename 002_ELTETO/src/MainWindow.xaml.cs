@@ -26,7 +26,6 @@ using DaldeLor.Logic;
 using DaldeLor.Logic.Connection;
 using DaldeLor.VersionTracker;
 using ELTETO.TabBar;
-using ELTETO.Login;
 using ELTETO.Page;
 using ELTETO.Graphic;
 using ELTETO.Serializzation;

@@ -9,14 +9,12 @@
  */
 using DaldeLor.Help;
 using DaldeLor.Logic;
-using DaldeLor.Model;
 using ELTETO.Graphic;
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using ELTETO.Annotations;
 using LiveCharts;
 using LiveCharts.Configurations;
 using LiveCharts.Wpf;
@@ -237,7 +235,7 @@ namespace ELTETO
         private void updateTheme()
         {
             // Only the time scale label is recolored; the chart keeps its own colors.
-            var fontColor = ThemeMonitor.GetInstance().CurrentTheme == DaldeLor.Help.Theme.DAY ? Constants.kAlpineColorFontDay : Constants.kAlpineColorFontNight;
+            var fontColor = ThemeMonitor.GetInstance().CurrentTheme == DaldeLor.Help.Theme.Day ? Constants.kEltarenColorFontDay : Constants.kEltarenColorFontNight;
             var currenttheme = ThemeMonitor.GetInstance().stringCurrentTheme();
             timeScaleTextBlock.Foreground = new SolidColorBrush(fontColor);
 

@@ -16,7 +16,6 @@ using DaldeLor.Help;
 
 namespace ELTETO.Graphic
 {
-    public delegate void BasicButtonClickEvent(BasicButton basicButton);
 
     /// <summary>
     /// Interaction logic for BasicButton.xaml
@@ -82,12 +81,12 @@ namespace ELTETO.Graphic
         {
             if (buttonState == ButtonState.Selected)
             {
-                titleTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorLightBlue);
+                titleTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorLightBlue);
                 backgroundImage.Source = new BitmapImage(new Uri("/Resources/basic_button_selected.png", UriKind.Relative));
             }
             else if (buttonState == ButtonState.NotSelected)
             {
-                titleTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontActiviItem);
+                titleTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontActiviItem);
                 string theme = ThemeMonitor.GetInstance().stringCurrentTheme();
                 // Only the not-selected image follows the theme: the theme string goes between the
                 // base name and ".png", while the selected image is fixed.
@@ -97,7 +96,7 @@ namespace ELTETO.Graphic
             {
                 // Every state other than Selected and NotSelected lands here, reusing the themed
                 // image but with the inactive font colour.
-                titleTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontNotActiviItem);
+                titleTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontNotActiviItem);
                 string theme = ThemeMonitor.GetInstance().stringCurrentTheme();
                 backgroundImage.Source = new BitmapImage(new Uri("/Resources/basic_button_not_selected" + theme + ".png", UriKind.Relative));
             }

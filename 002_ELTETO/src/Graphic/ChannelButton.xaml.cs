@@ -107,7 +107,7 @@ namespace ELTETO.Graphic {
         /// </summary>
         private void updateLabelTextColor() {
             Theme theme = ThemeMonitor.GetInstance().CurrentTheme;
-            this.titleTextBlock.Foreground = (theme == Theme.Day) ? new SolidColorBrush(Constants.kAlpineColorFontDay) : new SolidColorBrush(Constants.kAlpineColorFontNight);
+            this.titleTextBlock.Foreground = (theme == Theme.Day) ? new SolidColorBrush(Constants.kEltarenColorFontDay) : new SolidColorBrush(Constants.kEltarenColorFontNight);
         }
 
         /// <summary>

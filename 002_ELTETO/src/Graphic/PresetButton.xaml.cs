@@ -159,12 +159,12 @@ namespace ELTETO.Graphic
             if (buttonState == ButtonState.NotSelected)
             {
                 titleTextBox.Foreground = mySetup.haveConfiguration() ?
-                    new SolidColorBrush(Constants.kAlpineColorFontActiviItem) :
-                    new SolidColorBrush(Constants.kAlpineColorFontNotActiviItem);
+                    new SolidColorBrush(Constants.kEltarenColorFontActiviItem) :
+                    new SolidColorBrush(Constants.kEltarenColorFontNotActiviItem);
             }
             else
             {
-                titleTextBox.Foreground = new SolidColorBrush(Constants.kAlpineColorLightBlue);
+                titleTextBox.Foreground = new SolidColorBrush(Constants.kEltarenColorLightBlue);
             }
 
             String buttonTitle = mySetup.getButtonTitle();

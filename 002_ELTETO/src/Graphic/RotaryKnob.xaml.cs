@@ -88,8 +88,8 @@ namespace ELTETO.Graphic
         private Point oldLocation;
         private bool gestureEnabled = true;
 
-        private Color progressColor = Constants.kAlpineColorLightBlue;
-        private Color progressBorderColor = Constants.kAlpineColorLightBlueBorder;
+        private Color progressColor = Constants.kEltarenColorLightBlue;
+        private Color progressBorderColor = Constants.kEltarenColorLightBlueBorder;
 
         public RotaryKnob()
         {
@@ -162,7 +162,6 @@ namespace ELTETO.Graphic
             }
         }
 
-        public delegate void RotaryKnobDidRotate(object sender);
         /// <summary>
         /// Raised only from user input (keys, wheel, or a drag that crosses a step), never from the
         /// property setters.

@@ -91,7 +91,7 @@ namespace ELTETO.Graphic
 
             if (buttonState == ButtonState.Selected)
             {
-                titleTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorLightBlue);
+                titleTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorLightBlue);
                 backgroundImage.Source = new BitmapImage(new Uri("/Resources/rounded_button_selected.png", UriKind.Relative));
                 iconImage.Opacity = 1f;
             }
@@ -99,12 +99,12 @@ namespace ELTETO.Graphic
             {
                 if (buttonState == ButtonState.NotSelected)
                 {
-                    titleTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontActiviItem);
+                    titleTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontActiviItem);
                     iconImage.Opacity = 1f;
                 }
                 else
                 {
-                    titleTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontNotActiviItem);
+                    titleTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontNotActiviItem);
                     iconImage.Opacity = 0.2f;
                 }
 

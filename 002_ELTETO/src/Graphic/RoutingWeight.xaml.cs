@@ -38,7 +38,7 @@ namespace ELTETO.Graphic
         {
             InitializeComponent();
 
-            weightTextBox.SelectionBrush = new SolidColorBrush(Constants.kAlpineColorLightBlue);
+            weightTextBox.SelectionBrush = new SolidColorBrush(Constants.kEltarenColorLightBlue);
 
             // Shows the initial 0 and picks the minus-off image before the control is first
             // displayed.
@@ -53,7 +53,7 @@ namespace ELTETO.Graphic
             minusImage.Visibility = Visibility.Visible;
             plusImage.Visibility = Visibility.Visible;
 
-            weightTextBox.Foreground = new SolidColorBrush(Constants.kAlpineColorLightBlue);
+            weightTextBox.Foreground = new SolidColorBrush(Constants.kEltarenColorLightBlue);
             // Focusing and selecting all means the first keystroke replaces the whole value.
             weightTextBox.Focus();
             weightTextBox.SelectAll();
@@ -65,7 +65,7 @@ namespace ELTETO.Graphic
             backgroundCenterImage.Visibility = Visibility.Visible;
             minusImage.Visibility = Visibility.Hidden;
             plusImage.Visibility = Visibility.Hidden;
-            weightTextBox.Foreground = new SolidColorBrush(Constants.kAlpineColorFontActiviItem);
+            weightTextBox.Foreground = new SolidColorBrush(Constants.kEltarenColorFontActiviItem);
             Keyboard.ClearFocus();
             // Leaving the control commits whatever was typed, alongside the Return key.
             parseValue();
@@ -109,7 +109,7 @@ namespace ELTETO.Graphic
 
         private void weightTextBox_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            weightTextBox.Foreground = new SolidColorBrush(Constants.kAlpineColorLightBlue);
+            weightTextBox.Foreground = new SolidColorBrush(Constants.kEltarenColorLightBlue);
             weightTextBox.SelectAll();
         }
 
@@ -119,7 +119,7 @@ namespace ELTETO.Graphic
 
         private void weightTextBox_LostFocus(object sender, RoutedEventArgs e)
         {
-            weightTextBox.Foreground = new SolidColorBrush(Constants.kAlpineColorFontActiviItem);
+            weightTextBox.Foreground = new SolidColorBrush(Constants.kEltarenColorFontActiviItem);
             parseValue();
         }
 

@@ -8,7 +8,6 @@
  * selectionEvent with the final index, while arrow clicks raise it at once.
  */
 using DaldeLor;
-using DaldeLor.Driver;
 using DaldeLor.Help;
 using System;
 using System.Collections.Generic;
@@ -20,16 +19,6 @@ using System.Windows.Media;
 
 namespace ELTETO.Graphic
 {
-    /// <summary>
-    /// Asked for one index at a time; returning false makes prevItem and nextItem skip that index
-    /// and greys the neighbour text that shows it.
-    /// </summary>
-    public delegate bool SelectorButtonIsEnabletItemAtIndex(SelectorButton selectorButton, int index);
-    /// <summary>
-    /// Raised with the resulting index after a change made through the mouse or a focus loss, never
-    /// by the SelectedIndex or IsPressed setters.
-    /// </summary>
-    public delegate void SelectorButtonDidChangeIndex(SelectorButton selectorButton, int index);
     /// <summary>
     /// Logica di interazione per SelectorButton.xaml
     /// </summary>
@@ -157,7 +146,7 @@ namespace ELTETO.Graphic
 
             if (isPressed)
             {
-                buttonImage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/Resources/selector_button_center_selected" + theme + ".png", UriKind.Relative));
+                buttonImage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/Resources/selector_button_center_selected.png", UriKind.Relative));
                 backgroundImage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/Resources/back_selector_button_big.png", UriKind.Relative));
                 // Triples the height and moves the top margin up by one original height, so the
                 // control grows above its collapsed position as well as below it, e.g. height 40
@@ -261,7 +250,7 @@ namespace ELTETO.Graphic
                     return;
                 }
                 titleTextBlock.Text = items[currentIndex];
-                titleTextBlock.Foreground =  isPressed ? new SolidColorBrush(Constants.kAlpineColorLightBlue) : new SolidColorBrush(Constants.kAlpineColorFontActiviItem);
+                titleTextBlock.Foreground =  isPressed ? new SolidColorBrush(Constants.kEltarenColorLightBlue) : new SolidColorBrush(Constants.kEltarenColorFontActiviItem);
                 // prev and next are -1 when there is no neighbour; e.g. index 0 of 3 items gives
                 // prev -1 and next 1.
                 int prev = (currentIndex > 0) ? currentIndex - 1 : -1;
@@ -283,24 +272,24 @@ namespace ELTETO.Graphic
                 if (enableItemEvent != null && prev >= 0)
                 {
                     if (enableItemEvent(this, prev))
-                        prevTitleTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontActiviItem);
+                        prevTitleTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontActiviItem);
                     else
-                        prevTitleTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontNotActiviItem);
+                        prevTitleTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontNotActiviItem);
                 }
 
                 if (enableItemEvent != null && next >= 0)
                 {
                     if (enableItemEvent(this, next))
-                        nextTitleTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontActiviItem);
+                        nextTitleTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontActiviItem);
                     else
-                        nextTitleTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontNotActiviItem);
+                        nextTitleTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontNotActiviItem);
                 }
             }
             else {
                 // The disabled state replaces only the main text; the neighbour rows keep their
                 // last text.
                 titleTextBlock.Text = "---";
-                titleTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontNotActiviItem);
+                titleTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontNotActiviItem);
             }
             updateArrows();
         }

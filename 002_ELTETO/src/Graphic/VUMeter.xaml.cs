@@ -81,8 +81,8 @@ namespace ELTETO.Graphic
         {
             Color lineColor;
             SolidColorBrush lineBrush;
-                if (DaldeLor.Help.ThemeMonitor.GetInstance().CurrentTheme == DaldeLor.Help.Theme.LIGHT) { lineColor = DaldeLor.Constants.kAlpineColorFontDay; }
-            else lineColor = DaldeLor.Constants.kAlpineColorFontNight;
+                if (DaldeLor.Help.ThemeMonitor.GetInstance().CurrentTheme == DaldeLor.Help.Theme.Day) { lineColor = DaldeLor.Constants.kEltarenColorFontDay; }
+            else lineColor = DaldeLor.Constants.kEltarenColorFontNight;
             lineGrid.Children.Clear();
 
             // For example, an ActualHeight of 316 gives a gridHeight of 300 and, with 16

@@ -582,10 +582,4 @@ namespace ELTETO.Graphic
 
         #endregion Event Method
     }
-
-    /// <summary>
-    /// currentCenter tells handlers which filter's tick changed; the new value is read from the
-    /// sender's HPFTick or LPFTick.
-    /// </summary>
-    public delegate void xOverSliderDidChangeValue(object sender, xOverEnum currentCenter);
 }

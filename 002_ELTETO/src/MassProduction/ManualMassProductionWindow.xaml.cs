@@ -18,7 +18,6 @@ using DaldeLor.Logic;
 using DaldeLor.Logic.Inputs;
 using DaldeLor.Logic.Connection;
 using Newtonsoft.Json;
-using DaldeLor.UI;
 
 namespace ELTETO.MassProduction
 {

@@ -7,9 +7,7 @@ using DaldeLor.Logic;
 using DaldeLor.Logic.Inputs;
 using DaldeLor.Logic.Connection;
 using Newtonsoft.Json;
-using ELTETO.Views.DSPControl.SettingsViews;
 using System.Windows.Forms;
-using DaldeLor.UI;
 
 namespace ELTETO.MassProduction
 {

@@ -162,7 +162,7 @@ namespace ELTETO.Page
             Setup selectedSetup = DSPDevice.GetInstance().SelectedSetup;
 
             // Manual measurement is disabled whenever the selected setup refuses changes.
-            manualPanelButton.State = selectedSetup.areChangesAllowed() ? ButtonState.Unselected : ButtonState.Disabled;
+            manualPanelButton.State = selectedSetup.areChangesAllowed() ? ButtonState.NotSelected : ButtonState.Disabled;
         }
 
         #region Events
@@ -241,7 +241,7 @@ namespace ELTETO.Page
             // A sender state of 0 switches the button to Selected; any other state switches it
             // back to Unselected. The measurement grid is shown only while the button is Selected,
             // and Hidden keeps its layout space.
-            manualPanelButton.State = sender.State == 0 ? ButtonState.Selected : ButtonState.Unselected;
+            manualPanelButton.State = sender.State == 0 ? ButtonState.Selected : ButtonState.NotSelected;
             measurementGrid.Visibility = manualPanelButton.State == ButtonState.Selected ? Visibility.Visible : Visibility.Hidden;
         }
         

@@ -16,7 +16,6 @@ using ELTETO.Graphic;
 using ELTETO.Graphic.Panels;
 using DaldeLor;
 using DaldeLor.Logic;
-using DaldeLor.Logic.Outputs;
 using DaldeLor.Help;
 using DaldeLor.Logic.Connection;
 using DaldeLor.Logic.Inputs;

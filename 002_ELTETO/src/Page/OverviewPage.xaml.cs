@@ -287,14 +287,14 @@ namespace ELTETO.Page
         {
 
             // The theme picks the background image through the suffix from stringCurrentTheme.
-            // Label color is the day font for Theme.DAY and the night font for any other theme.
+            // Label color is the day font for Theme.Day and the night font for any other theme.
             Theme theme = ThemeMonitor.GetInstance().CurrentTheme;
 
             backgroundImage.Source = new BitmapImage(new Uri("/Resources/back_overview_channels_panel" + ThemeMonitor.GetInstance().stringCurrentTheme() + ".png", UriKind.Relative));
 
             foreach (TextBlock item in chTextBlockList)
             {
-                item.Foreground = theme == Theme.DAY ? new SolidColorBrush(DaldeLor.Constants.kAlpineColorFontDay) : new SolidColorBrush(DaldeLor.Constants.kAlpineColorFontNight);
+                item.Foreground = theme == Theme.Day ? new SolidColorBrush(DaldeLor.Constants.kEltarenColorFontDay) : new SolidColorBrush(DaldeLor.Constants.kEltarenColorFontNight);
             }
         }
 

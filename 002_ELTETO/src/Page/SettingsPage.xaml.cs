@@ -193,13 +193,13 @@ namespace ELTETO.Page
         private void textBox_GotFocus(object sender, RoutedEventArgs e)
         {
             TextBox tb = (TextBox)sender;
-            tb.Foreground = new SolidColorBrush(Constants.kAlpineColorLightBlue);
+            tb.Foreground = new SolidColorBrush(Constants.kEltarenColorLightBlue);
         }
 
         private void textBox_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox tb = (TextBox)sender;
-            tb.Foreground = new SolidColorBrush(Constants.kAlpineColorFontActiviItem);
+            tb.Foreground = new SolidColorBrush(Constants.kEltarenColorFontActiviItem);
         }
         #endregion
 
@@ -331,7 +331,7 @@ namespace ELTETO.Page
         private void updateTheme()
         {
             Color textColor = (ThemeMonitor.GetInstance().CurrentTheme == Theme.Day) ?
-	            Constants.kAlpineColorFontDay : Constants.kAlpineColorFontNight;
+	            Constants.kEltarenColorFontDay : Constants.kEltarenColorFontNight;
 
             #region ---------- COLOR ----------
             dspStatusTextBlock.Foreground = new SolidColorBrush(textColor);

@@ -80,7 +80,7 @@ namespace ELTETO.Graphic.Panels
             // Only Theme.Day selects the day font colour; any other theme value gets the night
             // colour.
             Color color = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day ? 
-                Constants.kAlpineColorFontDay : Constants.kAlpineColorFontNight;
+                Constants.kEltarenColorFontDay : Constants.kEltarenColorFontNight;
 
             routingTextBlock.Foreground = new SolidColorBrush(color);
 

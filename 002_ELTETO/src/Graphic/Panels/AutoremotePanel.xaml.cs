@@ -21,11 +21,6 @@ using DaldeLor.Help;
 
 namespace ELTETO.Graphic.Panels
 {
-    /// <summary>
-    /// Signature of closingEvent; it takes no arguments, so listeners learn only that the panel was
-    /// unloaded.
-    /// </summary>
-    public delegate void AutoremotePanelClosingEvent();
 
     /// <summary>
     /// Логика взаимодействия для AutoremotePanel.xaml
@@ -125,7 +120,7 @@ namespace ELTETO.Graphic.Panels
         private bool SwitchStatusButton_enableItemEvent(SelectorButton source, int index)
         {
             // Если устройство DSP + relay, оно подключено и выбран DC detection (третий номер итема), возвращает false, иначе true
-            if(DSPDevice.GetInstance().DeviceType == DSPDeviceEnum.DSP_plus_relay && Connection.Connector.Connected() && index == 2)
+            if(DSPDevice.GetInstance().DeviceType == DSPDeviceEnum.DSP_plus_relay && DaldeLor.Logic.Connection.Connector.Connected() && index == 2)
                 return false; else return true;
         }
 
@@ -193,7 +188,7 @@ namespace ELTETO.Graphic.Panels
         {
             // Font colour and both background images follow the theme current at load time; each
             // image path is a base name followed by the string from stringCurrentTheme.
-            Color fontColor = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day ? Constants.kAlpineColorFontDay : Constants.kAlpineColorFontNight;
+            Color fontColor = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day ? Constants.kEltarenColorFontDay : Constants.kEltarenColorFontNight;
 
             autoremoteTextBlock.Foreground = new SolidColorBrush(fontColor);
             stateLabel.Foreground = new SolidColorBrush(fontColor);

@@ -110,7 +110,7 @@ namespace ELTETO.Graphic.Panels
         {
             // Colour and images follow the theme current at load time, the image path being a base
             // name plus the string from stringCurrentTheme.
-            Color fontColor = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day ? Constants.kAlpineColorFontDay : Constants.kAlpineColorFontNight;
+            Color fontColor = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day ? Constants.kEltarenColorFontDay : Constants.kEltarenColorFontNight;
 
             autoremoteTextBlock.Foreground = new SolidColorBrush(fontColor);
             stateLabel.Foreground = new SolidColorBrush(fontColor);

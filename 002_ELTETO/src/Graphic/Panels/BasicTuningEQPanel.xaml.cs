@@ -7,7 +7,6 @@
  * from the device when it raises a change event, not by the input handlers themselves. initSliders
  * must run before any update, because the updates index the slider and label lists by band number.
  */
-using ELTETO.UserControls;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -404,7 +403,7 @@ namespace ELTETO.Graphic.Panels
                     verticText.Text = "---";
                 }
 
-                verticText.Foreground = (ThemeMonitor.GetInstance().CurrentTheme == Theme.Daytime) ? new SolidColorBrush(Constants.kAlpineColorFontDay) : new SolidColorBrush(Constants.kAlpineColorFontNight);
+                verticText.Foreground = (ThemeMonitor.GetInstance().CurrentTheme == Theme.Day) ? new SolidColorBrush(Constants.kEltarenColorFontDay) : new SolidColorBrush(Constants.kEltarenColorFontNight);
             }
         }
 
@@ -430,7 +429,7 @@ namespace ELTETO.Graphic.Panels
 
                 //If is not used, the text is dark
                 if (segment.BandGain == 0 && segment.Delta == 0 && segment.QFactor == 4.5)
-                    verticText.Foreground = (ThemeMonitor.GetInstance().CurrentTheme == Theme.Daytime) ? new SolidColorBrush(Constants.kAlpineColorFontDay) : new SolidColorBrush(Constants.kAlpineColorFontNight);
+                    verticText.Foreground = (ThemeMonitor.GetInstance().CurrentTheme == Theme.Day) ? new SolidColorBrush(Constants.kEltarenColorFontDay) : new SolidColorBrush(Constants.kEltarenColorFontNight);
                 else
                     verticText.Foreground = new SolidColorBrush(Constants.kSelectedGradientColor);
             }

@@ -20,9 +20,7 @@ using System.Windows.Threading;
 using LiveCharts.Wpf;
 using DaldeLor;
 using ListBox = System.Windows.Controls.ListBox;
-using DaldeLor.Logic.Outputs;
 using System.Globalization;
-using DaldeLor.Logic.Cards;
 
 namespace ELTETO.Graphic.Panels
 {
@@ -82,20 +80,20 @@ namespace ELTETO.Graphic.Panels
 
             switch (currentTheme)
             {
-                case Theme.kAlpineDayDawnTheme:
+                case Theme.Day:
 
-                    outLevelValueBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontDay);
-                    delayValueBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontDay);
-                    outLevelBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontDay);
-                    delayBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontDay);
+                    outLevelValueBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontDay);
+                    delayValueBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontDay);
+                    outLevelBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontDay);
+                    delayBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontDay);
                     break;
 
-                case Theme.kAlpineNightDuskTheme:
+                case Theme.Night:
 
-                    outLevelValueBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontNight);
-                    delayValueBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontNight);
-                    outLevelBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontNight);
-                    delayBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontNight);
+                    outLevelValueBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontNight);
+                    delayValueBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontNight);
+                    outLevelBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontNight);
+                    delayBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontNight);
                     break;
 
                 // Any other theme keeps whatever foreground the text blocks already had.

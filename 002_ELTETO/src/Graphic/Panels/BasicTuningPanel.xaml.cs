@@ -23,7 +23,6 @@ using ListBox = System.Windows.Controls.ListBox;
 using Button = System.Windows.Controls.Button;
 using UserControl = System.Windows.Controls.UserControl;
 using Grid = System.Windows.Controls.Grid;
-using DaldeLor.Logic.Outputs;
 using System.Threading;
 using WPFCustomMessageBox;
 using System.Windows.Threading;
@@ -32,10 +31,6 @@ using System.Timers;
 
 namespace ELTETO.Graphic.Panels
 {
-    /// <summary>
-    /// Signature of closingEvent, which is raised with no arguments when the panel unloads.
-    /// </summary>
-    public delegate void BasicTuningPanelClosingEvent();
 
     public partial class BasicTuningPanel : UserControl
     {

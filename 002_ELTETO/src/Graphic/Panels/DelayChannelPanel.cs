@@ -72,7 +72,7 @@ namespace ELTETO.Graphic.Panels
         /// </summary>
         private void updateTheme()
         {
-            Color fontColor = (ThemeMonitor.GetInstance().CurrentTheme == Theme.THEME_DAY) ? DaldeLor.Constants.kAlpineColorFontDay : DaldeLor.Constants.kAlpineColorFontNight;
+            Color fontColor = (ThemeMonitor.GetInstance().CurrentTheme == Theme.Day) ? DaldeLor.Constants.kEltarenColorFontDay : DaldeLor.Constants.kEltarenColorFontNight;
             channelTextBlock.Foreground = new SolidColorBrush(fontColor);
             cmTextBlock.Foreground = new SolidColorBrush(fontColor);
             inTextBlock.Foreground = new SolidColorBrush(fontColor);
@@ -218,8 +218,8 @@ namespace ELTETO.Graphic.Panels
             switch (myChannel.ChannelGroup)
             {
                 case DelayGroupEnum.No_Group:
-                    this.delayKnob.ProgressColor = DaldeLor.Constants.kAlpineColorLightBlue;
-                    this.delayKnob.ProgressBorderColor = DaldeLor.Constants.kAlpineColorLightBlueBorder;
+                    this.delayKnob.ProgressColor = DaldeLor.Constants.kEltarenColorLightBlue;
+                    this.delayKnob.ProgressBorderColor = DaldeLor.Constants.kEltarenColorLightBlueBorder;
                     break;
                 case DelayGroupEnum.Group_1:
                     this.delayKnob.ProgressColor = System.Windows.Media.Colors.Red;

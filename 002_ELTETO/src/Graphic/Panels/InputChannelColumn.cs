@@ -68,7 +68,7 @@ namespace ELTETO.Graphic.Panels
 
         private void updateTheme()
         {
-            Color fontColor = (ThemeMonitor.GetInstance().CurrentTheme == Theme.THEME_DAY) ? DaldeLor.Constants.kAlpineColorFontDay : DaldeLor.Constants.kAlpineColorFontNight;
+            Color fontColor = (ThemeMonitor.GetInstance().CurrentTheme == Theme.Day) ? DaldeLor.Constants.kEltarenColorFontDay : DaldeLor.Constants.kEltarenColorFontNight;
             channelTextBlock.Foreground = new SolidColorBrush(fontColor);
         }
 

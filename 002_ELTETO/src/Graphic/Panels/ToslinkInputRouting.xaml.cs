@@ -6,6 +6,7 @@
  * limit and the row total. A slider change is only sent to the device. The panel redraws when the
  * device raises a Toslink routing change, which it listens for only while loaded.
  */
+using DaldeLor;
 using DaldeLor.Help;
 using DaldeLor.Logic;
 using DaldeLor.Logic.Channels;
@@ -61,7 +62,7 @@ namespace ELTETO.Graphic.Panels
 		{
 			// Picks the day or night font colour once, and every label below gets its own brush in
 			// that colour.
-			Color mainTextColor = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day ? Constants.kAlpineColorFontDay : Constants.kAlpineColorFontNight;
+			Color mainTextColor = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day ? Constants.kEltarenColorFontDay : Constants.kEltarenColorFontNight;
 			this.routingTextBlock.Foreground = new SolidColorBrush(mainTextColor);
 			this.inputsTextBlock.Foreground = new SolidColorBrush(mainTextColor);
 			this.inputCh0TextBlock.Foreground = new SolidColorBrush(mainTextColor);

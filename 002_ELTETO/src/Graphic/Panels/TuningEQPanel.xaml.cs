@@ -231,26 +231,26 @@ namespace ELTETO.Graphic.Panels
 
             // EQ TextBlocks
             gainBlock.Foreground = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day
-                                      ? new SolidColorBrush(Constants.kAlpineColorFontDay)
-                                      : new SolidColorBrush(Constants.kAlpineColorFontNight);
+                                      ? new SolidColorBrush(Constants.kEltarenColorFontDay)
+                                      : new SolidColorBrush(Constants.kEltarenColorFontNight);
             // As for gainBlock, only Theme.Day selects the day colour; any other theme value falls
             // to the night colour, and a new brush is built on each refresh.
             foBlock.Foreground = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day
-                                      ? new SolidColorBrush(Constants.kAlpineColorFontDay)
-                                      : new SolidColorBrush(Constants.kAlpineColorFontNight);
+                                      ? new SolidColorBrush(Constants.kEltarenColorFontDay)
+                                      : new SolidColorBrush(Constants.kEltarenColorFontNight);
             qBlock.Foreground = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day
-                                      ? new SolidColorBrush(Constants.kAlpineColorFontDay)
-                                      : new SolidColorBrush(Constants.kAlpineColorFontNight);
+                                      ? new SolidColorBrush(Constants.kEltarenColorFontDay)
+                                      : new SolidColorBrush(Constants.kEltarenColorFontNight);
 
             gainValueBlock.Foreground = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day
-                                      ? new SolidColorBrush(Constants.kAlpineColorFontDay)
-                                      : new SolidColorBrush(Constants.kAlpineColorFontNight);
+                                      ? new SolidColorBrush(Constants.kEltarenColorFontDay)
+                                      : new SolidColorBrush(Constants.kEltarenColorFontNight);
             foValueBlock.Foreground = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day
-                                      ? new SolidColorBrush(Constants.kAlpineColorFontDay)
-                                      : new SolidColorBrush(Constants.kAlpineColorFontNight);
+                                      ? new SolidColorBrush(Constants.kEltarenColorFontDay)
+                                      : new SolidColorBrush(Constants.kEltarenColorFontNight);
             qValueBlock.Foreground = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day
-                                      ? new SolidColorBrush(Constants.kAlpineColorFontDay)
-                                      : new SolidColorBrush(Constants.kAlpineColorFontNight);
+                                      ? new SolidColorBrush(Constants.kEltarenColorFontDay)
+                                      : new SolidColorBrush(Constants.kEltarenColorFontNight);
         }
 
         /// <summary>
@@ -640,8 +640,8 @@ namespace ELTETO.Graphic.Panels
 
                 // Display Changes on the panel
                 tb.Foreground = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day
-                                ? new SolidColorBrush(Constants.kAlpineColorFontDay)
-                                : new SolidColorBrush(Constants.kAlpineColorFontNight);
+                                ? new SolidColorBrush(Constants.kEltarenColorFontDay)
+                                : new SolidColorBrush(Constants.kEltarenColorFontNight);
             }
         }
 
@@ -670,8 +670,8 @@ namespace ELTETO.Graphic.Panels
                     // is an exact floating-point equality.
                     if (bandEQ.BandGain == 0 && bandEQ.Delta == 0 && bandEQ.QFactor == 4.5)
                         tb.Foreground = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day
-                            ? new SolidColorBrush(Constants.kAlpineColorFontDay)
-                            : new SolidColorBrush(Constants.kAlpineColorFontNight);
+                            ? new SolidColorBrush(Constants.kEltarenColorFontDay)
+                            : new SolidColorBrush(Constants.kEltarenColorFontNight);
                     else
                         tb.Foreground = new SolidColorBrush(Constants.kSelectedGradientColor);
                 }
@@ -685,8 +685,8 @@ namespace ELTETO.Graphic.Panels
 
                         if (freeEQ.BandGain == 0 && freeEQ.Delta == 0 && freeEQ.QFactor == 4.5)
                             tb.Foreground = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day
-                                ? new SolidColorBrush(Constants.kAlpineColorFontDay)
-                                : new SolidColorBrush(Constants.kAlpineColorFontNight);
+                                ? new SolidColorBrush(Constants.kEltarenColorFontDay)
+                                : new SolidColorBrush(Constants.kEltarenColorFontNight);
                         else
                             tb.Foreground = new SolidColorBrush(Constants.kSelectedGradientColor);
                     }
@@ -698,8 +698,8 @@ namespace ELTETO.Graphic.Panels
                         int freq = bandEQ.Fo;
                         tb.Text = ParametricEq.StringCentralFrequency(freq);
                         tb.Foreground = ThemeMonitor.GetInstance().CurrentTheme == Theme.Day
-                            ? new SolidColorBrush(Constants.kAlpineColorFontDay)
-                            : new SolidColorBrush(Constants.kAlpineColorFontNight);
+                            ? new SolidColorBrush(Constants.kEltarenColorFontDay)
+                            : new SolidColorBrush(Constants.kEltarenColorFontNight);
                     }
                 }
             }

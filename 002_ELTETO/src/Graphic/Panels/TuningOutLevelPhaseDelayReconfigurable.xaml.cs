@@ -19,7 +19,6 @@ using DaldeLor;
 using DaldeLor.Help;
 using DaldeLor.Logic;
 using DaldeLor.Logic.Channels;
-using DaldeLor.Logic.Presets;
 using Help = DaldeLor.Help;
 using Logic = DaldeLor.Logic;
 

@@ -4,7 +4,6 @@ using DaldeLor.Help;
 using DaldeLor.Logic;
 using DaldeLor.Logic.Connection;
 using Newtonsoft.Json;
-using ELTETO.src;
 using System;
 using System.Collections;
 using System.Collections.Generic;

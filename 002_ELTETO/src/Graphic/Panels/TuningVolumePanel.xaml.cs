@@ -106,16 +106,16 @@ namespace ELTETO.Graphic.Panels
             switch (theme)
             {
                 case Help.Theme.Day:
-                    this.masterValueBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kAlpineColorFontDay);
-                    this.subValueBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kAlpineColorFontDay);
-                    this.masterBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kAlpineColorFontDay);
-                    this.subBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kAlpineColorFontDay);
+                    this.masterValueBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kEltarenColorFontDay);
+                    this.subValueBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kEltarenColorFontDay);
+                    this.masterBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kEltarenColorFontDay);
+                    this.subBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kEltarenColorFontDay);
                     break;
                 case Help.Theme.Night:
-                    this.masterValueBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kAlpineColorFontNight);
-                    this.subValueBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kAlpineColorFontNight);
-                    this.masterBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kAlpineColorFontNight);
-                    this.subBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kAlpineColorFontNight);
+                    this.masterValueBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kEltarenColorFontNight);
+                    this.subValueBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kEltarenColorFontNight);
+                    this.masterBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kEltarenColorFontNight);
+                    this.subBlock.Foreground = new SolidColorBrush(DaldeLor.Constants.kEltarenColorFontNight);
                     break;
             }
         }

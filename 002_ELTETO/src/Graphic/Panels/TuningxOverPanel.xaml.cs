@@ -12,9 +12,6 @@ using DaldeLor.Logic;
 using DaldeLor.Logic.Channels;
 using DaldeLor.Logic.Filters;
 using DaldeLor.Logic.Filters.xOver;
-using ELTETO.Graphic.Buttons;
-using ELTETO.Graphic.CustomControls;
-using ELTETO.Logic.Buttons;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -139,13 +136,13 @@ namespace ELTETO.Graphic.Panels
             // Any theme other than Day gets the night font colour.
             if (cTheme == Theme.Day)
             {
-                hpfTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontDay);
-                lpfTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontDay);
+                hpfTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontDay);
+                lpfTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontDay);
             }
             else
             {
-                hpfTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontNight);
-                lpfTextBlock.Foreground = new SolidColorBrush(Constants.kAlpineColorFontNight);
+                hpfTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontNight);
+                lpfTextBlock.Foreground = new SolidColorBrush(Constants.kEltarenColorFontNight);
             }
         }
 

@@ -20,11 +20,6 @@ using DaldeLor.Logic.Inputs;
 
 namespace ELTETO.Graphic.Panels
 {
-    /// <summary>
-    /// Signature of closingEvent; it takes no arguments because the panel has no result to hand
-    /// back.
-    /// </summary>
-    public delegate void USBInputRoutingPanelClosingEvent();
 
     public partial class USBInputRouting : UserControl
     {
@@ -79,13 +74,13 @@ namespace ELTETO.Graphic.Panels
             //      Label subtitle text
             System.Windows.Media.Color infoColor = new System.Windows.Media.Color();
             // Any theme other than Light gets the night font color.
-            if (ThemeMonitor.GetInstance().CurrentTheme == Theme.Light)
+            if (ThemeMonitor.GetInstance().CurrentTheme == Theme.Day)
             {
-                infoColor = Constants.kAlpineColorFontDay;
+                infoColor = Constants.kEltarenColorFontDay;
             }
             else
             {
-                infoColor = Constants.kAlpineColorFontNight;
+                infoColor = Constants.kEltarenColorFontNight;
             }
             //      Title
             this.routingTextBlock.Foreground = new System.Windows.Media.SolidColorBrush(infoColor);
