@@ -54,30 +54,5 @@ namespace DaldeLor.Logic.Filters.xOver
 
             return result;
         }
-
-        // Bilinear section [b2, b1, b0, -a2, -a1] of a pole pair with this Q, or of a real pole
-        // when q is 0, at the prewarped pole frequency w.
-        private double[] sectionCoeffs(Filter filter, double w, double q)
-        {
-            double a0 = (q == 0) ? 1 + w : 1 + w / q + w * w;
-            double a1 = (q == 0) ? w - 1 : 2 * (w * w - 1);
-            double a2 = (q == 0) ? 0 : 1 - w / q + w * w;
-            double b0 = 1;
-            double b1 = 0;
-
-            switch (filter.xOverType)
-            {
-                case xOverEnum.LowPassFilter:
-                    b0 = (q == 0) ? w : w * w;
-                    b1 = (q == 0) ? b0 : 2 * b0;
-                    break;
-                case xOverEnum.HighPassFilter:
-                    b1 = (q == 0) ? -1 : -2;
-                    break;
-            }
-            double b2 = (q == 0) ? 0 : b0;
-
-            return new double[] { b2 / a0, b1 / a0, b0 / a0, -a2 / a0, -a1 / a0 };
-        }
     }
 }
