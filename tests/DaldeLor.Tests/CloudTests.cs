@@ -197,6 +197,19 @@ namespace DaldeLor.Tests
             Assert.NotEqual(firmware, stored.Take(firmware.Length));
         }
 
+        [Fact]
+        public void TheDownloadedFirmwareIsUploadedToTheWiFiModule()
+        {
+            CheckAndDownload("1.3");
+            using (var s = new DeviceSession())
+            {
+                WiFiModule.SharedModule().updateWiFiFW();
+
+                DeviceSession.Wait(() => s.Module.Firmware != null);
+                Assert.Equal(firmware, s.Module.Firmware);
+            }
+        }
+
         // checkLocalFirmware, run by each check, keeps the stored version only while the file is
         // there and its content still has the stored MD5.
         [Theory]

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
 using DaldeLor.Logic;
 using DaldeLor.Logic.Channels;
 using DaldeLor.Logic.Connection;
@@ -129,23 +127,6 @@ namespace DaldeLor.Tests
                 Assert.Equal(WiFiChannel.Channel6, module.getWiFiChannel());
                 Assert.Equal(WiFiEncryption.WiFiEncryptionWPA, module.getWiFiEncryption());
                 Assert.Equal("car key 1", module.getWiFiKey());
-            }
-        }
-
-        [Fact]
-        public void UploadsTheDownloadedFirmwareToTheModule()
-        {
-            using (var s = new DeviceSession())
-            {
-                WiFiModule module = WiFiModule.SharedModule();
-                byte[] firmware = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
-                // Stored as a download from the update server leaves it.
-                typeof(WiFiModule).GetMethod("saveFirmwareData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(module, new object[] { firmware });
-
-                module.updateWiFiFW();
-
-                DeviceSession.Wait(() => s.Module.Firmware != null);
-                Assert.Equal(firmware, s.Module.Firmware);
             }
         }
     }
