@@ -156,6 +156,8 @@ namespace ELTETO.Graphic
             this.MouseWheel += new MouseWheelEventHandler(slider_MouseWheel);
             thumbImage.PreviewKeyDown += new KeyEventHandler(slider_PreviewKeyDown);
             thumbImage.PreviewKeyUp += new KeyEventHandler(slider_PreviewKeyUp);
+            thumbImage.LostFocus += new System.Windows.RoutedEventHandler(ThumbImage_LostFocus);
+            thumbImage.GotFocus += new System.Windows.RoutedEventHandler(ThumbImage_GotFocus);
         }
         private void removeEvents()
         {
