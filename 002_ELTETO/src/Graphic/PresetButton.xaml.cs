@@ -417,6 +417,14 @@ namespace ELTETO.Graphic
                 if (!Connector.Connected() || !mySetup.IsInDSP)
                     delete_mi.IsEnabled = false;
 
+                // Checked while preset selection from the external switch is on;
+                // enableExternalSwitchSelection ignores the toggle while connected.
+                MenuItem externalSwitch_mi = new MenuItem();
+                externalSwitch_mi.Header = LocalizerStrings.LocalizeString("External switch", "External switch");
+                externalSwitch_mi.IsChecked = DSPDevice.GetInstance().IsExternaSwitchEnabled;
+                externalSwitch_mi.IsEnabled = !Connector.Connected();
+                externalSwitch_mi.Click += new RoutedEventHandler(externalSwitch_Click);
+
                 // The order of this list, with separators between the groups, is the order the
                 // user sees.
                 contextMenu.Items.Add(mi_import);
@@ -429,6 +437,8 @@ namespace ELTETO.Graphic
                 contextMenu.Items.Add(reload_mi);
                 contextMenu.Items.Add(store_mi);
                 contextMenu.Items.Add(delete_mi);
+                contextMenu.Items.Add(new Separator());
+                contextMenu.Items.Add(externalSwitch_mi);
                 // aggiungiamo il nostro alla fine
                 ContextMenu = contextMenu;
 
