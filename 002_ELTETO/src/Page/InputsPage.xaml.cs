@@ -59,6 +59,14 @@ namespace ELTETO.Page
             routingUSBButton.clickEvent += RoutingUSBButton_clickEvent;
             routingToslinkButton.clickEvent += RoutingToslinkButton_clickEvent;
 
+            // Item order follows ExtraGainButton_selectionEvent, which sends 0, 6 or 9 dB for
+            // index 0, 1 or 2.
+            extraAnalogGainButton.addItem("0 dB");
+            extraAnalogGainButton.addItem("6 dB");
+            extraAnalogGainButton.addItem("9 dB");
+            extraAnalogGainButton.TitleSelectable = false;
+            extraAnalogGainButton.selectionEvent += ExtraGainButton_selectionEvent;
+
             // Item order is the value sent to the device: picking "3 dB" reports index 1, which
             // ExtraDigitalGainButton_selectionEvent passes on unchanged. updateExtraDigitalGain
             // writes the device value back as the selected index, so device values must stay
@@ -87,6 +95,7 @@ namespace ELTETO.Page
             this.usbLabel.Foreground = new SolidColorBrush(fontColor);
             this.toslinkLabel.Foreground = new SolidColorBrush(fontColor);
             this.extraGainTextBlock.Foreground = new SolidColorBrush(fontColor);
+            this.extraAnalogGainLabel.Foreground = new SolidColorBrush(fontColor);
             this.extraDigitalGainLabel.Foreground = new SolidColorBrush(fontColor);
             String themeString = ThemeMonitor.GetInstance().stringCurrentTheme();
 
@@ -106,6 +115,7 @@ namespace ELTETO.Page
             this.attenuationTextBlock.Text = LocalizerStrings.LocalizeString(@"Attenuations", @"Attenuations");
             this.enabledInputsTextBlock.Text = LocalizerStrings.LocalizeString(@"Enabled inputs", @"Enabled inputs");
             this.extraGainTextBlock.Text = LocalizerStrings.LocalizeString(@"Extra gain", @"Extra gain");
+            this.extraAnalogGainLabel.Content = LocalizerStrings.LocalizeString(@"Analog input", @"Analog input");
             this.extraDigitalGainLabel.Content = LocalizerStrings.LocalizeString(@"Digital input", @"Digital input");
         }
 
@@ -142,6 +152,9 @@ namespace ELTETO.Page
 
         private void updateExtraAnalogGain()
         {
+            // The device keeps the gain in dB: 6 shows item 1, 9 item 2, anything else item 0.
+            int gain = DSPDevice.GetInstance().ExtraGainAnalogInput;
+            extraAnalogGainButton.SelectedIndex = gain == 9 ? 2 : (gain == 6 ? 1 : 0);
         }
 
         /// <summary>
