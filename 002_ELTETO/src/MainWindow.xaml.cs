@@ -479,7 +479,7 @@ namespace ELTETO
         /// True only for absolute http or https URIs; a relative path, a file URI or an unparsable
         /// string, null included, gives false.
         /// </summary>
-        private static bool IsWebUrl(string url)
+        internal static bool IsWebUrl(string url)
         {
             Uri uri;
             return Uri.TryCreate(url, UriKind.Absolute, out uri)

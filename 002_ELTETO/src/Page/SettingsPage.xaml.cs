@@ -101,6 +101,7 @@ namespace ELTETO.Page
 
             autoremoteButton.clickEvent += AutoremoteButton_clickEvent;
 	        fwDownloadButton.clickEvent += FwDownloadButton_clickEvent;
+            swDownloadButton.clickEvent += SwDownloadButton_clickEvent;
 
 	        // Item order must match the Theme enum: index 0 is Day and index 1 is Night, because
 	        // ThemeButton_selectionEvent casts the index to Theme and updateSoftwareInfo casts
@@ -725,6 +726,17 @@ namespace ELTETO.Page
         private void FwDownloadButton_clickEvent(BasicButton sender)
         {
             Process.Start(DSPDevice.GetInstance().CloudURL);
+        }
+
+        /// <summary>
+        /// Opens the install address of the software version MainWindow last got from the version
+        /// tracker, with the same web-address check as MainWindow's update prompt.
+        /// </summary>
+        private void SwDownloadButton_clickEvent(BasicButton sender)
+        {
+            VTVersion version = ((MainWindow)Application.Current.MainWindow).cloudVersion;
+            if (version != null && MainWindow.IsWebUrl(version.instalURL))
+                Process.Start(version.instalURL);
         }
         #endregion
         #region WIFI STATUS ACTIONS
