@@ -55,6 +55,7 @@ namespace ELTETO.Page
                 button.clickEvent += BridgeButton_clickEvent;
             lowPowerSupplyButton.clickEvent += PowerSupplyButton_clickEvent;
             highPowerSupplyButton.clickEvent += PowerSupplyButton_clickEvent;
+            monitorButton.clickEvent += MonitorButton_clickEvent;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -98,6 +99,7 @@ namespace ELTETO.Page
             powerSupplyTextBlock.Text = LocalizerStrings.LocalizeString("Power supply", "Power supply");
             lowPowerSupplyButton.Title = LocalizerStrings.LocalizeString("Low", "Low power supply stage");
             highPowerSupplyButton.Title = LocalizerStrings.LocalizeString("High", "High power supply stage");
+            monitorButton.Title = LocalizerStrings.LocalizeString("Live Monitor", "Live Monitor");
 
             ArrayList channels = DSPDevice.GetInstance().Channels;
             for (int i = 0; i < channelTextBlocks.Length; i++)
@@ -151,6 +153,23 @@ namespace ELTETO.Page
         private void PowerSupplyButton_clickEvent(BasicButton sender)
         {
             DSPDevice.GetInstance().changePowerSupply(sender == lowPowerSupplyButton ? PowerSupplyStage.Low : PowerSupplyStage.High);
+        }
+
+        /// <summary>
+        /// Opens the temperature and battery monitor, or brings forward the one already open;
+        /// MainWindow keeps it until its MonitorWindow_Closing clears the reference.
+        /// </summary>
+        private void MonitorButton_clickEvent(BasicButton sender)
+        {
+            MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
+            if (mainWindow.MonitorWindow == null)
+            {
+                mainWindow.MonitorWindow = new MonitorWindow();
+                mainWindow.MonitorWindow.Closing += mainWindow.MonitorWindow_Closing;
+                mainWindow.MonitorWindow.Show();
+            }
+            else
+                mainWindow.MonitorWindow.Activate();
         }
 
         private void AmpPage_changeEvent()
