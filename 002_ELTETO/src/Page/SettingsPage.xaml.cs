@@ -100,6 +100,7 @@ namespace ELTETO.Page
             WiFiModule.SharedModule().updateInterfaceList.Add(this);
 
             autoremoteButton.clickEvent += AutoremoteButton_clickEvent;
+            autoSwitchButton.clickEvent += AutoswitchButton_clickEvent;
 	        fwDownloadButton.clickEvent += FwDownloadButton_clickEvent;
             swDownloadButton.clickEvent += SwDownloadButton_clickEvent;
 
@@ -443,7 +444,8 @@ namespace ELTETO.Page
 
         private void updateAutoswitchButton()
         {
-            
+            autoSwitchButton.State = ((DSPDevice.GetInstance().AutoswitchActive == DSPDeviceAutoremote.OFF) ? ButtonState.NotSelected : ButtonState.Selected);
+            autoSwitchButton.Title = (DSPDevice.GetInstance().AutoswitchActive == DSPDeviceAutoremote.OFF) ? "OFF" : "ON";
         }
 
         /// <summary>
