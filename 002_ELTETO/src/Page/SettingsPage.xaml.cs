@@ -100,7 +100,9 @@ namespace ELTETO.Page
             WiFiModule.SharedModule().updateInterfaceList.Add(this);
 
             autoremoteButton.clickEvent += AutoremoteButton_clickEvent;
+            autoSwitchButton.clickEvent += AutoswitchButton_clickEvent;
 	        fwDownloadButton.clickEvent += FwDownloadButton_clickEvent;
+            swDownloadButton.clickEvent += SwDownloadButton_clickEvent;
 
 	        // Item order must match the Theme enum: index 0 is Day and index 1 is Night, because
 	        // ThemeButton_selectionEvent casts the index to Theme and updateSoftwareInfo casts
@@ -442,7 +444,8 @@ namespace ELTETO.Page
 
         private void updateAutoswitchButton()
         {
-            
+            autoSwitchButton.State = ((DSPDevice.GetInstance().AutoswitchActive == DSPDeviceAutoremote.OFF) ? ButtonState.NotSelected : ButtonState.Selected);
+            autoSwitchButton.Title = (DSPDevice.GetInstance().AutoswitchActive == DSPDeviceAutoremote.OFF) ? "OFF" : "ON";
         }
 
         /// <summary>
@@ -725,6 +728,17 @@ namespace ELTETO.Page
         private void FwDownloadButton_clickEvent(BasicButton sender)
         {
             Process.Start(DSPDevice.GetInstance().CloudURL);
+        }
+
+        /// <summary>
+        /// Opens the install address of the software version MainWindow last got from the version
+        /// tracker, with the same web-address check as MainWindow's update prompt.
+        /// </summary>
+        private void SwDownloadButton_clickEvent(BasicButton sender)
+        {
+            VTVersion version = ((MainWindow)Application.Current.MainWindow).cloudVersion;
+            if (version != null && MainWindow.IsWebUrl(version.instalURL))
+                Process.Start(version.instalURL);
         }
         #endregion
         #region WIFI STATUS ACTIONS
