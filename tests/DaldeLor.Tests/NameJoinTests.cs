@@ -108,6 +108,7 @@ namespace DaldeLor.Tests
         [InlineData("delay", TypeChangeEnum.Delay_change, "updateSlider")]
         [InlineData("volume", TypeChangeEnum.DETAIL_VALUE_MASTER_VOLUME, "updateSlider")]
         [InlineData("cutoff", TypeChangeEnum.FilterCutt, "updateSlider")]
+        [InlineData("slope", TypeChangeEnum.CornerFreqInOut, null)]
         [InlineData("slot", TypeChangeEnum.CONFIGURATION_SLOT, "numberSlot")]
         [InlineData("channel", TypeChangeEnum.Mute, null)]
         [InlineData("output", TypeChangeEnum.CHANNEL_WORK_AREA_STATE, null)]
@@ -127,6 +128,7 @@ namespace DaldeLor.Tests
                 case "delay": device.changeChannelDelay(channel, 10, new Dictionary<string, object>()); break;
                 case "volume": device.changeMasterVolume(-10, slider); break;
                 case "cutoff": device.changeFilterCutOff(1000, xOverEnum.LowPassFilter, slider); break;
+                case "slope": device.changeFilterSlope(24, xOverEnum.LowPassFilter, slider); break;
                 case "slot": device.selectSetupForSlot(device.getDefaultJSONConfiguration(), 2); break;
                 case "channel": device.selectChannel(channel); break;
                 case "output": device.changeChannelOutput(channel, OutputChannelEnum.Sub); break;

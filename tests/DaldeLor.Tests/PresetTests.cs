@@ -47,6 +47,8 @@ namespace DaldeLor.Tests
             device.SelectedPreset = 2;
 
             DeviceSession.Wait(() => s.Saw(TypeChangeEnum.PresetConfigurationSend));
+            // The Tuning views' refresh cases take the applied configuration.
+            Assert.True(s.Saw(TypeChangeEnum.onjsonMapToSetup) && s.Saw(TypeChangeEnum.VariantChanged) && s.Saw(TypeChangeEnum.FreeinputGainSetup));
             Assert.Equal(9, s.Dsp.Live[0x21][3]);
             Assert.Equal(61 + 4, s.Dsp.Live[0x40][(30 * 3 + 10) * 3 + 2]);
             Assert.Equal(4, s.Dsp.Live[0x11][2]);
@@ -136,6 +138,7 @@ namespace DaldeLor.Tests
             device.deletePreset(6);
 
             DeviceSession.Wait(() => s.Saw(TypeChangeEnum.PresetDeleted));
+            Assert.True(s.Saw(TypeChangeEnum.INPUT_ROUTING_IN_DSP_CONFIGURATION));
             Assert.False(s.Dsp.Presets[5].Stored);
             Assert.Equal("", s.Dsp.Presets[5].Title);
             Assert.False(setup.IsInDSP);

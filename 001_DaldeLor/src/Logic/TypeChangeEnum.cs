@@ -96,6 +96,9 @@ namespace DaldeLor.Logic
         SETUP_TITLE_SLOT = SlotTitleReaded,
         SETUP_OWNER_ID_SLOT = PresetOwnerReaded,
         EXTERNAL_SWITCH_PRESET_SELECTION = SlotLoaded,
+        USB_IN_DSP_CONFIGURATION = ConnectionEnabled,
+        OUTPUT_ROUTING_IN_DSP_CONFIGURATION = ConnectionDisabled,
+        INPUT_ROUTING_IN_DSP_CONFIGURATION = PresetDeleted,
         // SerializatorWindow
         SWITCH_ELEMENTS = DSPSwitchOnOffDelayChange,
         SAVE_BARCODE = BarcodeChange,
@@ -138,8 +141,10 @@ namespace DaldeLor.Logic
         SetupModeChanged = NewSetupSelected,
         ChannelControlsChanged = ChannelConfigurationCopied,
         // TuningEQPanel: onChangeParametricPoint takes the free bands' change, onResetParametricEQ
-        // the marker sent after a band reset.
+        // the marker sent after a band reset, onjsonMapToSetup a configuration applied while
+        // connected.
         onImportacionSetup = ConfigurationImported,
+        onjsonMapToSetup = PresetConfigurationSend,
         onSelectLoadedSetup = NewSetupSelected,
         onPaste = ChannelConfigurationCopied,
         onUnlink = ChannelUnlinked,
@@ -191,6 +196,18 @@ namespace DaldeLor.Logic
         EQsChanged = BandGainChange,
         FreeEQsChanged = FreeBandGainChange,
         FirmwareUpdate = DSPFWUpdateAvailable,
+        // TuningPage's other redraw cases take the crossover, band bypass, channel copy and free
+        // level edits and a configuration applied while connected; SetupLocked a preset made
+        // private or public.
+        CornerFreqIn = CutoffChange,
+        CornerFreqInOut = SlopeChange,
+        CornerFreqOut = FilterTypeChange,
+        IRChanged = FilterBypassChange,
+        RiseTimeRossiEqs = BandBypassChange,
+        RiseTimeRossiEqsInOut = ChannelConfigurationCopied,
+        RiseTimeRossiEqsOut = ChannelFreeOutputLevelChange,
+        VariantChanged = PresetConfigurationSend,
+        SetupLocked = PresetOwnerStored,
         // TuningOutLevelPhaseDelay: the Above and Below cases have the same body, one takes the
         // matrix value and the other the free one.
         ChannelMute = MuteChannel,
@@ -203,6 +220,7 @@ namespace DaldeLor.Logic
         FreeChannelPhase = PhaseChange,
         FreeInputGainChannels = NewChannelSelected,
         FreeoutputDelaySetup = NewSetupSelected,
+        FreeinputGainSetup = PresetConfigurationSend,
         LinkedInputLevelChange = ChannelConfigurationCopied,
         // OverviewPage, StatusBar, TuningChannelsPanel (its Mute case redraws the selection), TestPanel
         DSP_DEVICE_ALL_PARAMETERS_LOADED = NewSetupSelected,
@@ -215,24 +233,21 @@ namespace DaldeLor.Logic
         // Front-end names the library never raises, numbered apart so none equals a library value.
         TypeChangeTypeDeviceSaveSlotWithClean = 1000,
         CHANGED_OWNER_ID, LOCKED_CONFIGURATION, UNLOCKED_CONFIGURATION, PRIVATE_PASSWORD_SETTED,
-        PRIVATE_AUTH_LOCK, USB_IN_DSP_CONFIGURATION, OUTPUT_ROUTING_IN_DSP_CONFIGURATION,
-        INPUT_ROUTING_IN_DSP_CONFIGURATION, SETUP_TITLE_DEVICE, SETUP_OWNER_ID_DEVICE, SETUP_NOTES_SLOT,
-        SETUP_NOTES_DEVICE, SETUP_CODE_WRITE_ACCESS_ENABLED, SETUP_CODE_WRITE_ACCESS_DISABLED,
+        PRIVATE_AUTH_LOCK, SETUP_TITLE_DEVICE, SETUP_OWNER_ID_DEVICE, SETUP_NOTES_SLOT, SETUP_NOTES_DEVICE,
+        SETUP_CODE_WRITE_ACCESS_ENABLED, SETUP_CODE_WRITE_ACCESS_DISABLED,
         SETUP_CODE_READ_ACCESS_ENABLED, SETUP_CODE_READ_ACCESS_DISABLED, SETUP_CODE_DEVICE,
         SETUP_LOCK_SLOT, SETUP_LOCK_DEVICE, SETUP_UNLOCK_SLOT, SETUP_PRIVATE_SLOT, SETUP_PRIVATE_DEVICE,
         SETUP_PASSWORD_SLOT, SETUP_PASSWORD_DEVICE, PRESET_IMPORTED_BY_NETWORK, BARCODE_ID,
         ChannelAdded, ChannelNameChanged, ChannelOfflineModeChanged, ChannelReferenceSystemChanged,
-        ChannelRemoved, onjsonMapToSetup, OnDeviceRecalibration, onChangeParametricQ,
+        ChannelRemoved, OnDeviceRecalibration, onChangeParametricQ,
         onChangeParametricIndex, onResetAllEQ, onAutoEqRollback, onChangeStatus, onChangeSensor,
         onWriteFullConfig, onRecallLocalSetupFail, EqPresetModificado, DETAIL_VALUE_VOLUME,
         CH_DETAIL_VALUE_VOLUME, MASTER_VOLUME_LOCK, MUTE_ALL_REMOTE_CONTROL, tccChannelParity,
         tccChannelInvertMono, tccChannelProgram, tccChannelSpeakerMetrics,
         tccChannelIsolatorFinalFilters, tccChannelSpeakerModels, tccDidInvokedPreset, tccNewRESset,
-        LoadPreset, OutputGain, EQsGain, MeterChanged, VariantChanged, PortsConfigurationChanged,
-        TwelveVoltPwr, TwelveVoltsTrig, ImpedanceMeasure, ImpedanceMeasureOut, CornerFreqIn,
-        CornerFreqInOut, CornerFreqOut, Acoustics, Tests, IRChanged, RiseTimeRossiEqs,
-        RiseTimeRossiEqsInOut, RiseTimeRossiEqsOut, SetupLocked, UpdateVariantsList,
-        DelayDisplayUnitChange, FreeEQSetupsCount, FreeinputGainSetup, UndoFreeOperation,
+        LoadPreset, OutputGain, EQsGain, MeterChanged, PortsConfigurationChanged, TwelveVoltPwr,
+        TwelveVoltsTrig, ImpedanceMeasure, ImpedanceMeasureOut, Acoustics, Tests, UpdateVariantsList,
+        DelayDisplayUnitChange, FreeEQSetupsCount, UndoFreeOperation,
         StodDacNameChange, FreeOutputchannelCountSetupChange, FreeEQsTypeChange,
         FreeEQCenterFreqIndexChange, FreeEQBWChange, FreeEQGainChange, FreeCrossoverFreqAChange,
         FreeCrossoverFilterTypeAChange, FreeCrossoverFilterSlopeAChange, FreeCrossoverFreqBChange,

@@ -496,9 +496,10 @@ namespace ELTETO.Graphic {
             var delegatePriority = System.Windows.Threading.DispatcherPriority.Normal;
 
             switch (change) {
-            // Setup and channel selection, global mute, unlink, parity and invert mono changes all
-            // redraw background, icon and title.
+            // Setup and channel selection, a configuration applied while connected, global mute,
+            // unlink, parity and invert mono changes all redraw background, icon and title.
             case TypeChangeEnum.tccSelectedSetup:
+            case TypeChangeEnum.PresetConfigurationSend:
                 Dispatcher.Invoke(delegatePriority, new Action(() => {
                     this.updateButton();
                     this.updateMuting();

@@ -217,9 +217,10 @@ namespace ELTETO.Graphic.Panels
                     })));
                     break;
 
-                // Matrix output-level changes redraw the curves, just as EQ and delay-function
-                // changes do.
+                // Matrix and free output-level changes redraw the curves, just as EQ and
+                // delay-function changes do.
                 case TypeChangeEnum.kChangeChannelMatrixOutLevel:
+                case TypeChangeEnum.kChangeChannelFreeOutLevel:
 
                     Dispatcher.Invoke(highPriority, new Action(
                     (() =>

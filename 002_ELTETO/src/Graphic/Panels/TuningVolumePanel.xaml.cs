@@ -346,8 +346,10 @@ namespace ELTETO.Graphic.Panels
                         this.updateRemoteSelection();
                     }));
                     break;
-                // A restore can change every value, so the panel does a full refresh.
+                // A restore or a configuration applied while connected can change every value, so
+                // the panel does a full refresh.
                 case Logic.TypeChangeEnum.RESTORE:
+                case Logic.TypeChangeEnum.PresetConfigurationSend:
                     this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate
                     {
                         this.updateVolume();

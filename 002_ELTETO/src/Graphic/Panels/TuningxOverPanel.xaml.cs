@@ -617,6 +617,7 @@ namespace ELTETO.Graphic.Panels
                     break; 
 
                 case TypeChangeEnum.SetupModeChanged:
+                case TypeChangeEnum.PresetConfigurationSend:
                     Dispatcher.Invoke(priority, new Action(() =>
                     { updatexOver(); }));
                     break;
