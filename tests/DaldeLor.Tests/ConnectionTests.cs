@@ -28,6 +28,7 @@ namespace DaldeLor.Tests
 
                 s.Dsp.Live[0x21][4] = 9;
                 s.Dsp.Settings[0x23] = new byte[] { 24, 6 };
+                s.Dsp.Settings[0x2C] = new byte[] { 1, 8 };
                 s.Connect();
 
                 Assert.True(Connector.Connected());
@@ -48,6 +49,10 @@ namespace DaldeLor.Tests
                 Assert.Equal(-9, ((Channel)s.Device.Channels[4]).OutputLevel);
                 Assert.Equal(-24, s.Device.MasterVolume);
                 Assert.Equal(-6, s.Device.SubVolume);
+                Assert.Equal(1, s.Device.AutoswitchData["kDSPAutoremoteEnabled"]);
+                Assert.Equal(8, s.Device.AutoswitchData["kDSPAutoswitchTime"]);
+                // The preset tiles' in-DSP refresh takes the connect.
+                Assert.True(s.Saw(TypeChangeEnum.USB_IN_DSP_CONFIGURATION));
             }
         }
 

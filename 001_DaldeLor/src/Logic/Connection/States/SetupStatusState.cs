@@ -322,8 +322,8 @@ namespace DaldeLor.Logic.Connection.States
 
                     DSPDevice.GetInstance().AutoremoteData = autoremoteData;
 
-                    Command bypassCommand = new Command(CommandType.GetSpeakerTestBypass, null);
-                    _subject.forceCommand(bypassCommand);
+                    Command autoswitchCommand = new Command(CommandType.GetAutomaticDigitalInputSwitch, null);
+                    _subject.forceCommand(autoswitchCommand);
 
                     break;
 
