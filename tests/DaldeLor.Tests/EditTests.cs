@@ -152,6 +152,25 @@ namespace DaldeLor.Tests
             Edit(() => device.defaultConfigurationForChannel(ch), () => Live(0x21)[4] == 0 && Set(0x22)[4] == 0 && Live(0x30)[4 * 6 + 4] == 2 && ch.OutputLevel == 0 && !ch.Mute && ch.HighPassFilter.Slope == 12);
         }
 
+        // The channel button's default on a private preset, on a channel other than the selected one.
+        [Fact]
+        public void ChannelFreeDefault()
+        {
+            Channel ch = Ch(0);
+            device.selectChannel(Ch(1));
+            Edit(() => device.changeChannelFreeOutputLevel(ch, -6, O()), () => Live(0x27)[0] == 6 && ch.FreeOutputLevel == -6);
+            Edit(() => device.changeChannelFreeDelay(ch, 40, O()), () => Delay(0x52, 0) == 40 && ch.FreeDelay == 40);
+            Edit(() => device.changeChannelOutput(ch, OutputChannelEnum.Sub), () => ch.OutputChannelType == OutputChannelEnum.Sub);
+            Edit(() => device.changeParametricFreeEqParameter(ch.FreeBands[2], ch, 5, EqParameter.Gain, O()), () => Band(0x43, 0, 2)[2] == 61 + 5 && ch.FreeBands[2].BandGain == 5);
+            s.Forget();
+            Edit(() => device.defaultFreeConfigurationForChannel(ch), () => s.Saw(TypeChangeEnum.ChannelConfigurationCopied));
+            Assert.Equal(new[] { 0, 0, (int)OutputChannelEnum.Stereo }, new[] { Live(0x27)[0], Delay(0x52, 0), Live(0x20)[0] });
+            Assert.Equal(new byte[] { 9, 7, 61 }, Band(0x43, 0, 2));
+            Assert.Equal(new[] { 0, 0, 0 }, new[] { ch.FreeOutputLevel, ch.FreeDelay, ch.FreeBands[2].BandGain });
+            Assert.Equal(OutputChannelEnum.Stereo, ch.OutputChannelType);
+            Assert.Same(Ch(1), device.SelectedChannel);
+        }
+
         [Fact]
         public void VolumeEdits()
         {

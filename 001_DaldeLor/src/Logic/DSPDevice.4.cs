@@ -446,7 +446,22 @@ namespace DaldeLor.Logic
         {
             if (Connector.Connected())
             {
+                this.changeChannelFreeOutputLevel(aChannel, 0, new Dictionary<string, Object>());
+                this.changeChannelFreeDelay(aChannel, 0, new Dictionary<string, Object>());
+                this.changeChannelOutput(aChannel, OutputChannelEnum.Stereo);
 
+                // setDefaultAllFreeEQ resets the free bands of the selected channel.
+                Channel selectedChannel = this.currentChannel;
+                this.currentChannel = aChannel;
+                this.setDefaultAllFreeEQ(new Dictionary<string, Object>());
+                this.currentChannel = selectedChannel;
+
+                Dictionary<string, Object> outObjects = new Dictionary<string, Object>();
+                outObjects.Add("channel", aChannel);
+                outObjects.Add("headerCh", aChannel);
+                Command cmd = new Command(CommandType.KeepAliveCommand, outObjects);
+                cmd.TypeChange = TypeChangeEnum.ChannelConfigurationCopied;
+                Connector.GetInstance().sendCommand(cmd);
             }
             else
             {
