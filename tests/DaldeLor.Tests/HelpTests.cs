@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Web.Script.Serialization;
 using DaldeLor.Help;
 using DaldeLor.Logic;
@@ -43,19 +44,38 @@ namespace DaldeLor.Tests
             Assert.Equal(42, new DSPGeneralSettings().intForKey("testReadBack", 0));
         }
 
+        // A preset is exported under its title. Presets read from the amplifier have none: two of
+        // them go to two files, and the import path reads each back.
         [Fact]
-        public void AnExportedPresetIsReadBackByTheImportPath()
+        public void ExportedPresetsAreReadBackByTheImportPath()
         {
             DSPDevice device = TestDevice.Fresh(DSPDeviceEnum.IXVEVIK_E800);
-            Dictionary<string, object> json = device.getCurrentConfiguration();
-            ((Dictionary<string, object>)json["info"])["title"] = "Export test";
+            string[] before = Directory.GetFiles(FileSystemManager.ExportPath());
+            int button = 0;
+            foreach (string title in new[] { "Export test", null, null })
+            {
+                Dictionary<string, object> json = device.getCurrentConfiguration();
+                ((Dictionary<string, object>)json["info"])["title"] = title;
+                ((Dictionary<string, object>)json["info"])["button"] = "B" + button++;
+                Assert.True(FileSystemManager.ExportSetup(json));
+            }
 
-            Assert.True(FileSystemManager.ExportSetup(json));
-
-            string text = File.ReadAllText(Path.Combine(FileSystemManager.ExportPath(), "Export test.apnpr"));
-            Dictionary<string, dynamic> imported = new JavaScriptSerializer().Deserialize<Dictionary<string, dynamic>>(BinaryEncDec.Decrypt(text, ""));
-            Setup.ValidateConfiguration(imported);
-            Assert.Equal("Export test", imported["info"]["title"]);
+            string[] written = Directory.GetFiles(FileSystemManager.ExportPath()).Except(before).ToArray();
+            try
+            {
+                Assert.Contains(Path.Combine(FileSystemManager.ExportPath(), "Export test.apnpr"), written);
+                Assert.Equal(3, written.Select(file =>
+                {
+                    Dictionary<string, dynamic> imported = new JavaScriptSerializer().Deserialize<Dictionary<string, dynamic>>(BinaryEncDec.Decrypt(File.ReadAllText(file), ""));
+                    Setup.ValidateConfiguration(imported);
+                    return imported["info"]["button"];
+                }).Distinct().Count());
+            }
+            finally
+            {
+                foreach (string file in written)
+                    File.Delete(file);
+            }
         }
 
         [Theory]

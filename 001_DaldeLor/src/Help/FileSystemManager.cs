@@ -17,7 +17,8 @@ namespace DaldeLor.Help
             return path;
         }
 
-        // Writes the preset, encrypted as the import reads it back, to <title>.apnpr in ExportPath.
+        // Writes the preset, encrypted as the import reads it back, to <title>.apnpr in ExportPath,
+        // or <title> (2).apnpr and so on when that name is taken.
         public static bool ExportSetup(Dictionary<string, object> json)
         {
             try
@@ -32,7 +33,10 @@ namespace DaldeLor.Help
                     title = title.Replace(c, '_');
 
                 string text = BinaryEncDec.Encrypt(JsonConvert.SerializeObject(json), "");
-                File.WriteAllText(Path.Combine(ExportPath(), title + Constants.kSlotFormatExtention), text);
+                string path = Path.Combine(ExportPath(), title + Constants.kSlotFormatExtention);
+                for (int number = 2; File.Exists(path); number++)
+                    path = Path.Combine(ExportPath(), title + " (" + number + ")" + Constants.kSlotFormatExtention);
+                File.WriteAllText(path, text);
                 return true;
             }
             catch (Exception e)
