@@ -55,7 +55,7 @@ namespace DaldeLor.Logic.Connection
                     int b3 = buffer[7 + i + 2];
                     int b4 = buffer[7 + i + 3];
 
-                    double resultValuePower = (b1 << 24) + (b2 << 16) + (b3 << 8) + (b4);
+                    double resultValuePower = ((long)b1 << 24) + (b2 << 16) + (b3 << 8) + (b4);
                     RMSPowerValues.Add(resultValuePower/(Math.Pow(2, 24) - 1));
 
                     int resultValuedBV = (b2 << 16) + (b3 << 8) + (b4);
