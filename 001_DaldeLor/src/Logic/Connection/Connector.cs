@@ -343,8 +343,11 @@ namespace DaldeLor.Logic.Connection
             _connected = false;
             _comIndex = 0;
             Console.WriteLine("empty command tail");
-            _currentCommand = null;
-            _commandTail.Clear();
+            lock (_commandTail)
+            {
+                _currentCommand = null;
+                _commandTail.Clear();
+            }
             try
             {
                 if (connectionType == ConnectionType.ConnectionTypeSerial)
@@ -468,6 +471,8 @@ namespace DaldeLor.Logic.Connection
 
         public void sendCommand(Command newCommand)
         {
+            lock (_commandTail)
+            {
             Boolean sendall = false;
             if (!notRemoveAll)
             {
@@ -638,6 +643,7 @@ namespace DaldeLor.Logic.Connection
             {
                 _commandTail.Add(newCommand);
             }
+            }
         }
 
         public void dspAnweredToCommand()
@@ -703,6 +709,7 @@ namespace DaldeLor.Logic.Connection
         /// <param name="e">evento generato</param>
         private void checkCommandToSend(object source, ElapsedEventArgs e)
         {
+            byte[] toSend = null;
             lock (_commandTail)
             {
                 if ((_connected && _currentState.GetType() == typeof(ConnectedState)) || forceSend)
@@ -720,7 +727,7 @@ namespace DaldeLor.Logic.Connection
 
                                 byte[] data = _currentCommand.GetDataBuffer();
                                 _currentCommand.Attempts++;
-                                sendBuffer(data);
+                                toSend = data;
                             }
                         }
                         catch (System.Exception ex)
@@ -756,13 +763,15 @@ namespace DaldeLor.Logic.Connection
 
                                 byte[] data = _currentCommand.GetDataBuffer();
                                 _currentCommand.Attempts++;
-                                sendBuffer(data);
+                                toSend = data;
                             }
                         }
                         #endregion
                     }
                 }
             }
+            // Sent outside the lock: a failed send reaches the UI thread, which may be waiting for the lock in sendCommand.
+            if (toSend != null) sendBuffer(toSend);
         }
 
 
@@ -787,16 +796,18 @@ namespace DaldeLor.Logic.Connection
                 Debuger.SharedDebuger().StreamOutput("timeout scaduto, nessuna risposta");
                 if (_connected)
                 {
-                    long sendTime = _currentCommand.SendTimestamp;
+                    Command current = _currentCommand;
+                    if (current == null) return;
+                    long sendTime = current.SendTimestamp;
                     TimeSpan span = new TimeSpan(timeout - sendTime);
 
                     if (span.TotalMilliseconds > _timeout.Interval)
                     {
-                        int attempts = _currentCommand.Attempts;
+                        int attempts = current.Attempts;
                         if (attempts < 10)
                         {
                             Debuger.SharedDebuger().StreamOutput("reSendCurrentCommand", DebugType.DebugWarning);
-                            _currentCommand.Attempts++;
+                            current.Attempts++;
                             reSendCurrentCommand();
                         }
                         else
@@ -811,7 +822,8 @@ namespace DaldeLor.Logic.Connection
                 {
                     Console.WriteLine("timeout scaduto, passo alla porta successiva");
                     Debuger.SharedDebuger().StreamOutput("timeout scaduto, passo alla porta successiva");
-                    openSerialPort();
+                    if (connectionType == ConnectionType.ConnectionTypeWiFi) disconnect();
+                    else openSerialPort();
                 }
             }
         }
@@ -822,14 +834,15 @@ namespace DaldeLor.Logic.Connection
         /// <param name="command">Comando da inviare</param>
         public void forceCommand(Command command)
         {
+            byte[] data;
             lock (_commandTail)
             {
                 _commandTail.Insert(0, command);
                 _currentCommand = command;
-                byte[] data = _currentCommand.GetDataBuffer();
+                data = _currentCommand.GetDataBuffer();
                 _currentCommand.Attempts++;
-                sendBuffer(data);
             }
+            sendBuffer(data);
         }
         /// <summary>
         /// Rimuove il comando corrente dalla coda dei comandi da inviare al DSP
