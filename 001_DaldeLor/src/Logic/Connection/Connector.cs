@@ -257,6 +257,7 @@ namespace DaldeLor.Logic.Connection
 
         void dspSocket_streamEvent(DSPSocket aSocket, DSPStreamEvent anEvent)
         {
+            if (aSocket != dspSocket) return; // a replaced socket no longer speaks for the connection
             switch (anEvent)
             {
                 case DSPStreamEvent.StreamEventOpenCompleted:

@@ -21,6 +21,7 @@ namespace DaldeLor.Logic.Connection
         private System.Timers.Timer checkDataTimer;
         byte[] readBuffer;
         private bool available = true;
+        private readonly object receiveLock = new object();
         public DSPSocket(string host, int port)
         {
             this.ipHost = host;
@@ -115,6 +116,9 @@ namespace DaldeLor.Logic.Connection
         }
         private void checkIncomingData(object source, ElapsedEventArgs e)
         {
+            if (!Monitor.TryEnter(receiveLock)) return;
+            try
+            {
             if (socket.Connected && isAvailable())
             {
                 try
@@ -132,6 +136,12 @@ namespace DaldeLor.Logic.Connection
                                 streamEvent(this, DSPStreamEvent.StreamEventHasBytesAvailable);
                         }
                     }
+                    else if (socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0)
+                    {
+                        stopTimer();
+                        if (streamEvent != null)
+                            streamEvent(this, DSPStreamEvent.StreamEventErrorOccurred);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -140,6 +150,8 @@ namespace DaldeLor.Logic.Connection
                         streamEvent(this, DSPStreamEvent.StreamEventErrorOccurred);
                 }
             }
+            }
+            finally { Monitor.Exit(receiveLock); }
         }
     }
 }
