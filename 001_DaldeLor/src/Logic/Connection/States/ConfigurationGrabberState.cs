@@ -56,7 +56,7 @@ namespace DaldeLor.Logic.Connection.States
 				return isFromRemote;
 			}
 			set {
-				isFromRemote = true;
+				isFromRemote = value;
 			}
 		}
 
