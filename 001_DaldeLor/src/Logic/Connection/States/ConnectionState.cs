@@ -34,8 +34,9 @@ namespace DaldeLor.Logic.Connection.States
 
 
             int bufferLenght = serialPort.BytesToRead;
-            byte[] buffer = new byte[serialPort.BytesToRead];
-            serialPort.Read(buffer, 0, bufferLenght);
+            byte[] buffer = new byte[bufferLenght];
+            int bytesRead = serialPort.Read(buffer, 0, bufferLenght);
+            if (bytesRead < bufferLenght) Array.Resize(ref buffer, bytesRead);
             handleHasByte(buffer, serialPort, null);
         }
 
@@ -84,6 +85,14 @@ namespace DaldeLor.Logic.Connection.States
         }
         private void handleHasByte(byte[] buffer, SerialPort serialPort, DSPSocket socket)
         {
+            if (_pendingBytes != null && buffer != null)
+            {
+                byte[] joined = new byte[_pendingBytes.Length + buffer.Length];
+                Buffer.BlockCopy(_pendingBytes, 0, joined, 0, _pendingBytes.Length);
+                Buffer.BlockCopy(buffer, 0, joined, _pendingBytes.Length, buffer.Length);
+                buffer = joined;
+                _pendingBytes = null;
+            }
 
             if (buffer != null)
                 _readBuffer = buffer;
@@ -94,13 +103,17 @@ namespace DaldeLor.Logic.Connection.States
                 int index = 0;
                 while (index < lastRead)
                 {
-                    if (index + 4 < lastRead && buffer[index] == 0xaa && buffer[index + 1] == 0x55)
+                    if (buffer[index] == 0xaa && (index + 1 == lastRead || buffer[index + 1] == 0x55))
                     {
-                        int dataLength = buffer[index + 4];
+                        // a header split by the read counts as the longest frame, so it is kept too
+                        int dataLength = index + 4 < lastRead ? buffer[index + 4] : byte.MaxValue;
 
                         if (index + 5 + dataLength > lastRead)
                         {
                             Debuger.SharedDebuger().StreamOutput("index " + index + " + " + (5 + dataLength) + " numberRead " + lastRead, DebugType.DebugError);
+                            _pendingBytes = new byte[lastRead - index];
+                            Buffer.BlockCopy(buffer, index, _pendingBytes, 0, lastRead - index);
+                            break;
                         }
                         else
                         {
@@ -165,6 +178,7 @@ namespace DaldeLor.Logic.Connection.States
                         else
                         {
                             Command currentCommand = _subject.Currentcommand;
+                            if (currentCommand == null) return;
                             if (currentCommand.Attempts < 10)
                             {
                                 currentCommand.Attempts++;
@@ -293,5 +307,6 @@ namespace DaldeLor.Logic.Connection.States
 
         protected byte[] _readBuffer;
         protected Connector _subject;
+        private byte[] _pendingBytes;
     }
 }
