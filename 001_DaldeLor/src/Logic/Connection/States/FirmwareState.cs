@@ -84,6 +84,7 @@ namespace DaldeLor.Logic.Connection.States
             catch (Exception e)
             {
                 System.Console.WriteLine("EXCEPTION FWSTATUS : " + e.ToString());
+                _subject.disconnect();
             }
 
         }

@@ -118,6 +118,7 @@ namespace DaldeLor.Logic.Connection.States
                     }
                     catch(Exception ex){
                         Console.WriteLine("EXCEPTION STATUSSTATE : " + ex.Message);
+                        _subject.disconnect();
                     }
                     break;
 
