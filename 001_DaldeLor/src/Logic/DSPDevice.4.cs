@@ -281,7 +281,7 @@ namespace DaldeLor.Logic
 
 
                 slopeValue = 12;
-                fcValue = 10240;
+                fcValue = 2986;
 
                 Filter hpFilter = aChannel.HighPassFilter;
                 double[] hpCoefficients = type.getFilterCoeffs(hpFilter, fcValue, slopeValue);
