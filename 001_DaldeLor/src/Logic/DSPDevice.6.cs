@@ -386,13 +386,13 @@ namespace DaldeLor.Logic
                     double[] coeffs_cf = ParametricEq.ComputeParametricCoeffs((float)gain, (float)fCenter, (float)qFactor, bypass_cf);
 
                     source.Add("freq", eq.getCentralFreq());
-                    source.Add("channel", currentChannel);
+                    source.Add("channel", aChannel);
                     source.Add("slot", 0);
                     source.Add("eq", eq);   
                     source.Add("coeffs", coeffs_cf);
-                    source.Add("headerCh", currentChannel);
+                    source.Add("headerCh", aChannel);
                     source.Add("bypass", Convert.ToInt32(bypass_cf));
-                    int cMask_cf = getChannelMask(currentChannel);
+                    int cMask_cf = getChannelMask(aChannel);
                     source.Add("channelMask", cMask_cf);
 
                     var command = new Command(CommandType.SetBandConfiguration, source);
@@ -450,11 +450,11 @@ namespace DaldeLor.Logic
                         break;
                     case EqParameter.CentralFrequency:
                         eq.Delta = (int)value;
-                        applyChangeToAllLinkedChannelOf(currentChannel);
+                        applyChangeToAllLinkedChannelOf(aChannel);
                         break;
                     case EqParameter.QFactor:
                         eq.QFactor = value;
-                        applyChangeToAllLinkedChannelOf(currentChannel);
+                        applyChangeToAllLinkedChannelOf(aChannel);
                         break;
                 }
                 var option = new Dictionary<string, object>(options);
@@ -503,11 +503,11 @@ namespace DaldeLor.Logic
                 double[] coeffs = ParametricEq.ComputeParametricCoeffs((float)gain, (float)fCenter, (float)qFactor, false);
 
                 source.Add("freq", eq.getCentralFreq());
-                source.Add("channel", currentChannel);
+                source.Add("channel", aChannel);
                 source.Add("slot", 0);
                 source.Add("eq", eq);
                 source.Add("coeffs", coeffs);
-                source.Add("headerCh", currentChannel);
+                source.Add("headerCh", aChannel);
                 int cMask =(int)Math.Pow(2, aChannel.ChannelTag);
                 source.Add("channelMask", cMask);
                 var command = new Command(CommandType.SetFreeBandConfiguration, source);
