@@ -366,7 +366,7 @@ namespace DaldeLor.Logic.Filters.xOver
             //Setting this rippleForSlope -> ripple value in terms of 'slope of the filter [dB]'
              //Ripple in cheby filters means fluctuation of the filter gain in passband (0 - f0) in amplitude. 
              //Ripple is an absolute bound of the filter transfer function fluctuation in passband.
-            double ripple = rippleForSlope(slope); 
+            double ripple = rippleEpsilon >= 0.1 ? 10.0 * Math.Log10(1.0 + Math.Pow(rippleEpsilon, 2)) : rippleForSlope(slope);
              
              
             double frequency = (double)cutOff;
@@ -423,7 +423,7 @@ namespace DaldeLor.Logic.Filters.xOver
              //Setting this rippleForSlope -> ripple value in terms of 'slope of the filter [dB]'
              //Ripple in cheby filters means fluctuation of the filter gain in passband (0 - f0) in amplitude. 
              //Ripple is an absolute bound of the filter transfer function fluctuation in passband.
-            double ripple = rippleForSlope(slope);
+            double ripple = rippleEpsilon >= 0.1 ? 10.0 * Math.Log10(1.0 + Math.Pow(rippleEpsilon, 2)) : rippleForSlope(slope);
           
             double frequency = (double)cutOff;
 
