@@ -749,7 +749,7 @@ namespace DaldeLor.Logic {
                 int bandDelta = (int)preset["delta"];
 
                 int chMask = (int)preset["chMask"];
-                ParametricEq selectedBand = DSPDevice.GetInstance().SelectedChannel.Bands.ElementAt<ParametricEq>(bandId);
+                ParametricEq selectedBand = DSPDevice.GetInstance().SelectedChannel.FreeBands.ElementAt<ParametricEq>(bandId);
                 int finalFo = selectedBand.Fo + ((selectedBand.Fo * bandDelta) / 100);
                 double[] bandEqCoeffs = ParametricEq.ComputeParametricCoeffs(bandGain, finalFo, (float)bandQ, false);
                 Dictionary<String, Object> mshMemoryFreeBandsParameters = new Dictionary<string, object>();
