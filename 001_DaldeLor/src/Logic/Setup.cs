@@ -349,7 +349,7 @@ namespace DaldeLor.Logic
 					throw ex;
 				}
 
-				if (delay > 1299) delay = 1299;
+				if (delay > 1299) channel["delay"] = delay = 1299;
 
 
 				if (phase != 0 && phase != 1)
@@ -410,7 +410,7 @@ namespace DaldeLor.Logic
 					throw ex;
 				}
 
-				if ((lpSlope < 0 || lpSlope > 30) && lpSlope % 6 != 0)
+				if (lpSlope < 0 || lpSlope > 30 || lpSlope % 6 != 0)
 				{
 					var ex = new Exception("Invalid configuration");
 					Console.WriteLine("LPF error slope");
@@ -461,7 +461,7 @@ namespace DaldeLor.Logic
 					throw ex;
 				}
 
-				if ((hpSlope < 0 || hpSlope > 30) && hpSlope % 6 != 0)
+				if (hpSlope < 0 || hpSlope > 30 || hpSlope % 6 != 0)
 				{
 					var ex = new Exception("Invalid configuration");
 					Console.WriteLine("HPF error slope");
@@ -711,9 +711,11 @@ namespace DaldeLor.Logic
 		{
 			if (!setupJSON.ContainsKey("info")) createJSONConfiguration();
 
-			var info = (Dictionary<string, object>) setupJSON["info"];
+			var info = new Dictionary<string, object>((Dictionary<string, object>) setupJSON["info"]);
 
 			info["title"] = newTitle;
+			setupJSON = new Dictionary<string, object>(setupJSON);
+			setupJSON["info"] = info;
 		}
 
 		public string getSetupTitle()
@@ -792,13 +794,16 @@ namespace DaldeLor.Logic
 
 		public void updateConfiguration()
 		{
+			var previous = setupJSON;
 			checkOriginal();
 
-			if (!setupJSON.Equals(currentPresetConfiguration()))
+			var current = currentPresetConfiguration();
+			var serializer = new JavaScriptSerializer();
+			if (serializer.Serialize(previous) != serializer.Serialize(current))
 			{
 				changed = true;
 
-				createJSONConfiguration();
+				setupJSON = current;
 
 				if (inDSP) storedDSP = false;
 			}
