@@ -158,6 +158,7 @@ namespace DaldeLor.MassProduction
                     checkBoxV9.AutoCheck = true;
                     checkBoxV9.Enabled = true;
                     nextButton.Enabled = false;
+                    checkBoxV9.CheckedChanged -= CheckBox_CheckedChanged;
                     checkBoxV9.CheckedChanged += CheckBox_CheckedChanged;
 
                     Dictionary<String, object> dict = new Dictionary<string, object>();
@@ -170,6 +171,7 @@ namespace DaldeLor.MassProduction
                     checkBoxV5.AutoCheck = true;
                     checkBoxV5.Enabled = true;
                     nextButton.Enabled = false;
+                    checkBoxV5.CheckedChanged -= CheckBox_CheckedChanged;
                     checkBoxV5.CheckedChanged += CheckBox_CheckedChanged;
 
                     Dictionary<String, object> dict1 = new Dictionary<string, object>();
@@ -182,6 +184,7 @@ namespace DaldeLor.MassProduction
                     checkBoxV0.AutoCheck = true;
                     checkBoxV0.Enabled = true;
                     nextButton.Enabled = false;
+                    checkBoxV0.CheckedChanged -= CheckBox_CheckedChanged;
                     checkBoxV0.CheckedChanged += CheckBox_CheckedChanged;
 
                     Dictionary<String, object> dict2 = new Dictionary<string, object>();
@@ -194,6 +197,7 @@ namespace DaldeLor.MassProduction
                     checkBoxUSB.AutoCheck = true;
                     checkBoxUSB.Enabled = true;
                     nextButton.Enabled = false;
+                    checkBoxUSB.CheckedChanged -= CheckBox_CheckedChanged;
                     checkBoxUSB.CheckedChanged += CheckBox_CheckedChanged;
 
                     Dictionary<String, object> dict3 = new Dictionary<string, object>();
@@ -208,6 +212,7 @@ namespace DaldeLor.MassProduction
                     checkBoxToslink.AutoCheck = true;
                     checkBoxToslink.Enabled = true;
                     nextButton.Enabled = false;
+                    checkBoxToslink.CheckedChanged -= CheckBox_CheckedChanged;
                     checkBoxToslink.CheckedChanged += CheckBox_CheckedChanged;
 
                     Input input2 = (Input)DSPDevice.GetInstance().InputsList[2];
@@ -218,6 +223,7 @@ namespace DaldeLor.MassProduction
                     checkBoxOutput.AutoCheck = true;
                     checkBoxOutput.Enabled = true;
                     nextButton.Enabled = false;
+                    checkBoxOutput.CheckedChanged -= CheckBox_CheckedChanged;
                     checkBoxOutput.CheckedChanged += CheckBox_CheckedChanged;
 
                     Dictionary<String, object> dict4 = new Dictionary<string, object>();
@@ -232,6 +238,7 @@ namespace DaldeLor.MassProduction
                     checkBoxAnalog12.AutoCheck = true;
                     checkBoxAnalog12.Enabled = true;
                     nextButton.Enabled = false;
+                    checkBoxAnalog12.CheckedChanged -= CheckBox_CheckedChanged;
                     checkBoxAnalog12.CheckedChanged += CheckBox_CheckedChanged;
 
                     Input input4 = (Input)DSPDevice.GetInstance().InputsList[0];
@@ -242,6 +249,7 @@ namespace DaldeLor.MassProduction
                     checkBoxAnalog34.AutoCheck = true;
                     checkBoxAnalog34.Enabled = true;
                     nextButton.Enabled = false;
+                    checkBoxAnalog34.CheckedChanged -= CheckBox_CheckedChanged;
                     checkBoxAnalog34.CheckedChanged += CheckBox_CheckedChanged;
 
                     DSPDevice.GetInstance().changeAnalogInputRoutingChange(6, 0, 0);
@@ -254,6 +262,7 @@ namespace DaldeLor.MassProduction
                     checkBoxAnalog56.AutoCheck = true;
                     checkBoxAnalog56.Enabled = true;
                     nextButton.Enabled = false;
+                    checkBoxAnalog56.CheckedChanged -= CheckBox_CheckedChanged;
                     checkBoxAnalog56.CheckedChanged += CheckBox_CheckedChanged;
 
                     DSPDevice.GetInstance().changeAnalogInputRoutingChange(6, 2, 0);
@@ -370,6 +379,10 @@ namespace DaldeLor.MassProduction
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                DaldeLor.Logic.DSPDevice.GetInstance().changeEvent -= new DSPDevicetDataDidChange(DSPDevice_changeEvent);
+            }
             if (disposing && (this.components != null))
             {
                 this.components.Dispose();
