@@ -97,13 +97,20 @@ namespace PelriLor.Help
             int bufferLen = 4096;
             byte[] buffer = new byte[bufferLen];
             int bytesRead;
-            do
+            try
             {
-                bytesRead = fsIn.Read(buffer, 0, bufferLen);
-                cs.Write(buffer, 0, bytesRead);
-            } while (bytesRead != 0);
-            cs.Close();
-            fsIn.Close();
+                do
+                {
+                    bytesRead = fsIn.Read(buffer, 0, bufferLen);
+                    cs.Write(buffer, 0, bytesRead);
+                } while (bytesRead != 0);
+                cs.Close();
+            }
+            finally
+            {
+                fsIn.Close();
+                fsOut.Close();
+            }
         }
         #endregion
     }
