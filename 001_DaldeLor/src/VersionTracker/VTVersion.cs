@@ -28,14 +28,19 @@ namespace DaldeLor.VersionTracker
             try
             {
                 WebRequest request = WebRequest.Create(baseURL + "track/" + channel);
-                WebResponse response = request.GetResponse();
-                Stream dataStream = response.GetResponseStream();
-                UTF8Encoding encoding = new UTF8Encoding();
-                StreamReader reader = new StreamReader(dataStream, encoding);
-                string responseText = reader.ReadToEnd();
+                string responseText;
+                using (WebResponse response = request.GetResponse())
+                {
+                    Stream dataStream = response.GetResponseStream();
+                    UTF8Encoding encoding = new UTF8Encoding();
+                    using (StreamReader reader = new StreamReader(dataStream, encoding))
+                    {
+                        responseText = reader.ReadToEnd();
 
-                reader.Close();
-                response.Close();
+                        reader.Close();
+                        response.Close();
+                    }
+                }
 
                 Dictionary<string, object> jsonDictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(responseText);
                 JObject o = JObject.Parse(responseText);
