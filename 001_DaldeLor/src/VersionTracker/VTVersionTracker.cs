@@ -82,6 +82,10 @@ namespace DaldeLor.VersionTracker
                 }
             }
 
+            System.Timers.Timer first = firstTimer;
+            if (first != null)
+                first.Stop();
+
             return true;
         }
 
@@ -90,12 +94,13 @@ namespace DaldeLor.VersionTracker
         /// </summary>
         private void CheckForUpdates(object source, ElapsedEventArgs e)
         {
-            if (firstTimer != null)
+            System.Timers.Timer first = firstTimer;
+            if (first != null)
             {
                 // Turning the first timer off on its first tick keeps it to a single run.
-                if (firstTimer.Enabled)
+                if (first.Enabled)
                 {
-                    firstTimer.Enabled = false;
+                    first.Enabled = false;
                     firstTimer = null;
                 }
             }
