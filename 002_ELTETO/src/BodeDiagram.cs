@@ -161,7 +161,10 @@ namespace ELTETO
                 // turning them on builds them again using the current isSmall.
                 showLabels = value;
                 if (showLabels)
+                {
+                    RemoveAxisLabels();
                     ShowAxisLabels();
+                }
                 else
                     RemoveAxisLabels();
             }
