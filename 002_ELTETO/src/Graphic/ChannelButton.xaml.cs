@@ -566,7 +566,7 @@ namespace ELTETO.Graphic {
                     this.updateTitle();
                 }));
                 break;
-            // The remaining change types, output type included, leave the button as it is.
+            // The remaining change types, except output type, leave the button as it is.
             case TypeChangeEnum.tccChannelDelay:
                 break;
             case TypeChangeEnum.tccChannelProgram:
@@ -580,6 +580,9 @@ namespace ELTETO.Graphic {
             case TypeChangeEnum.tccDidInvokedPreset:
                 break;
             case TypeChangeEnum.tccChannelOutputType:
+                Dispatcher.Invoke(delegatePriority, new Action(() => {
+                    this.updateMuting();
+                }));
                 break;
             case TypeChangeEnum.tccNewRESset:
                 break;
