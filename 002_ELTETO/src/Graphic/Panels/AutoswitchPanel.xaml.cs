@@ -59,16 +59,19 @@ namespace ELTETO.Graphic.Panels
 
             #region Initialization
 
-            switchStatusButton.addItem("OFF");
-            switchStatusButton.addItem("ON");
-            switchStatusButton.selectionEvent += SwitchStatusButton_selectionEvent;
+            if (timeItems.Count == 0)
+            {
+                switchStatusButton.addItem("OFF");
+                switchStatusButton.addItem("ON");
+                switchStatusButton.selectionEvent += SwitchStatusButton_selectionEvent;
 
-            switctimeButton.selectionEvent += SwitchTimeButton_selectionEvent;
+                switctimeButton.selectionEvent += SwitchTimeButton_selectionEvent;
 
-            applyButton.clickEvent += ApplyButton_clickEvent;
+                applyButton.clickEvent += ApplyButton_clickEvent;
 
-            switctimeButton.TitleSelectable = false;
-            switchStatusButton.TitleSelectable = false;
+                switctimeButton.TitleSelectable = false;
+                switchStatusButton.TitleSelectable = false;
+            }
 
             #endregion
 
@@ -85,11 +88,14 @@ namespace ELTETO.Graphic.Panels
         private void initAutoswitchData()
         {
             // Example: index 3 in the time selector maps to 15, shown as 15 s.
-            timeItems.Add(2);  timeItems.Add(5);  timeItems.Add(10);  timeItems.Add(15);  timeItems.Add(30);  timeItems.Add(45);  timeItems.Add(60);
-
-            foreach (int item in timeItems)
+            if (timeItems.Count == 0)
             {
-                switctimeButton.addItem(item+ " s");
+                timeItems.Add(2);  timeItems.Add(5);  timeItems.Add(10);  timeItems.Add(15);  timeItems.Add(30);  timeItems.Add(45);  timeItems.Add(60);
+
+                foreach (int item in timeItems)
+                {
+                    switctimeButton.addItem(item+ " s");
+                }
             }
 
             DSPDevice device = DSPDevice.GetInstance();
