@@ -50,11 +50,14 @@ namespace ELTETO.Graphic.Panels
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            gainKnob.rotationEvent += new RotaryKnobDidRotate(GainKnob_rotationEvent);
-            foKnob.rotationEvent += new RotaryKnobDidRotate(FoKnob_rotationEvent);
-            qKnob.rotationEvent += new RotaryKnobDidRotate(QKnob_rotationEvent);
+            if (eqSliders.Count == 0)
+            {
+                gainKnob.rotationEvent += new RotaryKnobDidRotate(GainKnob_rotationEvent);
+                foKnob.rotationEvent += new RotaryKnobDidRotate(FoKnob_rotationEvent);
+                qKnob.rotationEvent += new RotaryKnobDidRotate(QKnob_rotationEvent);
 
-            initSliders();
+                initSliders();
+            }
             updateEQs();
             updateFineTuning();
             updateTheme();
