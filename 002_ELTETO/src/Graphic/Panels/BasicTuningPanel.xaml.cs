@@ -51,6 +51,7 @@ namespace ELTETO.Graphic.Panels
             // dpi both become 1.5.
             xScale = graphics.DpiX / 96.0f;
             yScale = graphics.DpiY / 96.0f;
+            graphics.Dispose();
 
             System.Threading.Timer delayTimer = null;
 
