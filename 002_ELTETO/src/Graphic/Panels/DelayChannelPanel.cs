@@ -351,6 +351,10 @@ namespace ELTETO.Graphic.Panels
             DSPCultures.GetInstance().cultureChangeEvent -= this.DelayChannelPanel_cultureChangeEvent;
             DSPDevice.GetInstance().changeEvent -= this.DSPDevice_changeEvent;
             ThemeMonitor.GetInstance().changeEvent -= this.DelayChannelPanel_changeEvent;
+            this.mutingButton.clickEvent -= this.MutingButton_clickEvent;
+            this.phaseButton.clickEvent -= this.PhaseButton_clickEvent;
+            this.delayBypassButton.clickEvent -= this.DelayBypassButton_clickEvent;
+            delayKnob.rotationEvent -= this.DelayKnob_rotationEvent;
         }
 
         private void DelayKnob_rotationEvent(RotaryKnob sender)
@@ -378,9 +382,10 @@ namespace ELTETO.Graphic.Panels
         private void GroupSelector_selectionEvent(SelectorButton source, int index)
         {
             // The group is written straight to the channel rather than through DSPDevice, and only
-            // this panel's selector and knob colour are refreshed.
+            // this panel's selector, knob colour and knob limits are refreshed.
             myChannel.ChannelGroup = (DelayGroupEnum)index;
             updateDelayGroup();
+            updateDelayController();
         }
 
         private void PhaseButton_clickEvent(RoundedButton sender)
