@@ -67,10 +67,14 @@ namespace ELTETO.Graphic.Panels
 
             // Each knob handler turns the knob's new tick into a gain, Delta or Q request for the
             // band in "selectedEqBand".
+            gainKnob.rotationEvent -= GainKnob_rotationEvent;
             gainKnob.rotationEvent += GainKnob_rotationEvent; // Subscribe to knob rotation events
+            foKnob.rotationEvent -= FoKnob_rotationEvent;
             foKnob.rotationEvent += FoKnob_rotationEvent;
+            qKnob.rotationEvent -= QKnob_rotationEvent;
             qKnob.rotationEvent += QKnob_rotationEvent;
 
+            eqBypassButton.clickEvent -= EqBypassButton_clickEvent;
             eqBypassButton.clickEvent += EqBypassButton_clickEvent;
 
             // NotSelected is the state updateEQsBypass uses while BypassEQs is true, and Selected
@@ -80,7 +84,7 @@ namespace ELTETO.Graphic.Panels
 
             // Must run before the update calls. They index the three lists by band, and
             // updateEQsSelection would index into an empty eqSliders.
-            initSliders();
+            if (eqSliders.Count == 0) initSliders();
             updateTheme();
             updateEQsBypass();
             updateEQs();
