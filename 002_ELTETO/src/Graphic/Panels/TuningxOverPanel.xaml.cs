@@ -37,6 +37,8 @@ namespace ELTETO.Graphic.Panels
 
         #region Events
 
+        private bool filtersInitialized;
+
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Tick count 120 matches the highest cut-off step added in initFilters, so a slider
@@ -45,22 +47,26 @@ namespace ELTETO.Graphic.Panels
             // The steps run in this order: selectors are filled before updatexOver sets their
             // SelectedIndex, and all handlers are attached afterwards, so setting the starting
             // values sends no requests back to the device.
-            initFilters();
+            if (!filtersInitialized) initFilters();
             updateLabels();
             updateTheme();
             updatexOver();
 
-            xOverSlider.changedValueEvent += XOverSlider_changedValueEvent;
-            lpfTypeButton.selectionEvent += LpfTypeButton_selectionEvent;
-            lpfSlopeButton.selectionEvent += LpfSlopeButton_selectionEvent;
-            lpfCutOffButton.selectionEvent += LpfCutOffButton_selectionEvent;
-            hpfTypeButton.selectionEvent += HpfTypeButton_selectionEvent;
-            hpfSlopeButton.selectionEvent += HpfSlopeButton_selectionEvent;
-            hpfCutOffButton.selectionEvent += HpfCutOffButton_selectionEvent;
-            lpfSlopeButton.enableItemEvent += LpfSlopeButton_enableItemEvent;
-            hpfSlopeButton.enableItemEvent += HpfSlopeButton_enableItemEvent;
-            lpfBypassButton.clickEvent += LpfBypassButton_clickEvent;
-            hpfBypassButton.clickEvent += HpfBypassButton_clickEvent;
+            if (!filtersInitialized)
+            {
+                filtersInitialized = true;
+                xOverSlider.changedValueEvent += XOverSlider_changedValueEvent;
+                lpfTypeButton.selectionEvent += LpfTypeButton_selectionEvent;
+                lpfSlopeButton.selectionEvent += LpfSlopeButton_selectionEvent;
+                lpfCutOffButton.selectionEvent += LpfCutOffButton_selectionEvent;
+                hpfTypeButton.selectionEvent += HpfTypeButton_selectionEvent;
+                hpfSlopeButton.selectionEvent += HpfSlopeButton_selectionEvent;
+                hpfCutOffButton.selectionEvent += HpfCutOffButton_selectionEvent;
+                lpfSlopeButton.enableItemEvent += LpfSlopeButton_enableItemEvent;
+                hpfSlopeButton.enableItemEvent += HpfSlopeButton_enableItemEvent;
+                lpfBypassButton.clickEvent += LpfBypassButton_clickEvent;
+                hpfBypassButton.clickEvent += HpfBypassButton_clickEvent;
+            }
 
             // These two subscriptions go to process-wide singletons and are the only ones removed
             // on unload; the control events belong to child controls that are unloaded along with
