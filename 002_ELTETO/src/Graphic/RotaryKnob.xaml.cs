@@ -63,6 +63,14 @@ namespace ELTETO.Graphic
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             ThemeMonitor.GetInstance().changeEvent -= RotaryKnob_changeEvent;
+
+            this.MouseDown -= RotaryKnob_MouseDown;
+            this.MouseUp -= RotaryKnob_MouseUp;
+            this.MouseMove -= RotaryKnob_MouseMove;
+            this.MouseWheel -= RotaryKnob_MouseWheel;
+
+            this.PreviewKeyDown -= RotaryKnob_PreviewKeyDown;
+            this.PreviewKeyUp -= RotaryKnob_PreviewKeyUp;
         }
 
         private const double kMaxAngle = 360.0;
@@ -132,12 +140,12 @@ namespace ELTETO.Graphic
 
         public double PercentAngle
         {
-            get { var tmp = this.angle - kMinAngle; return tmp / (kMaxAngle*2); }
+            get { var tmp = this.angle - kMinAngle; return tmp / kMaxAngle; }
             set
             {
                 Console.WriteLine(value);
                 this.angle = 0.0;
-                MakeRotation(kMinAngle * value, false);
+                MakeRotation(kMaxAngle * value, false);
             }
         }
 
@@ -371,7 +379,7 @@ namespace ELTETO.Graphic
                 }
                 else
                 {
-                    if (Tick <= nTicks) MakeRotation(MinTick(), true);
+                    if (Tick < nTicks) MakeRotation(MinTick(), true);
                 }
             }
         }
@@ -399,7 +407,7 @@ namespace ELTETO.Graphic
                     if (this.moveAvailable)
                     {
                         Point aPoint = Mouse.GetPosition(this);
-                        Point aCenter = new Point(this.ActualHeight / 2, this.ActualWidth / 2);
+                        Point aCenter = new Point(this.ActualWidth / 2, this.ActualHeight / 2);
 
                         double aSlope = (this.oldLocation.X - aCenter.X) / (this.oldLocation.Y - aCenter.Y);
                         double bSlope = (aPoint.X - aCenter.X) / (aPoint.Y - aCenter.Y);
