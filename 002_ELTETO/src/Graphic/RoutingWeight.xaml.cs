@@ -278,21 +278,29 @@ namespace ELTETO.Graphic
         /// </summary>
         System.Timers.Timer countTimer;
         /// <summary>
-        /// Set on the timer thread and read by the release handler on the UI thread.
+        /// Set by the timer ticks and read by the release handler, both on the UI thread.
         /// </summary>
         bool timerFired;
 
         private void countDownTimer(object source, ElapsedEventArgs e)
         {
             // Marks that the hold has already stepped, so the release adds no extra step.
-            timerFired = true;
-            countDown(1);
+            this.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
+            {
+                if (!((System.Timers.Timer)source).Enabled) return;
+                timerFired = true;
+                countDown(1);
+            }));
         }
 
         private void countUpTimer(object source, ElapsedEventArgs e)
         {
-            timerFired = true;
-            countUp(1);
+            this.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
+            {
+                if (!((System.Timers.Timer)source).Enabled) return;
+                timerFired = true;
+                countUp(1);
+            }));
         }
 
         private void plusImage_DragLeave(object sender, DragEventArgs e)
