@@ -105,7 +105,7 @@ namespace ELTETO.Graphic
                 line.StrokeThickness = majorLineWidth;
                 lineGrid.Children.Add(line);
 
-                for (int j = 0; j < minorLineNumber; j++)
+                for (int j = 0; j < minorLineNumber && i < thresholds.Length - 1; j++)
                 {
                     Line minorLine = new Line();
                     minorLine.X1 = leftMargin + 10;
