@@ -67,11 +67,18 @@ namespace ELTETO.Graphic
             updateSliderImage();
             addEvents();
             ThemeMonitor.GetInstance().changeEvent += new ThemeDidChange(VerticalSlider_changeEvent);
+            this.Unloaded += new RoutedEventHandler(Slider_Unloaded);
         }
 
         #region Loaded
+        private void Slider_Unloaded(object sender, RoutedEventArgs e)
+        {
+            ThemeMonitor.GetInstance().changeEvent -= new ThemeDidChange(VerticalSlider_changeEvent);
+        }
         private void Slider_Loaded(object sender, RoutedEventArgs e)
         {
+            ThemeMonitor.GetInstance().changeEvent -= new ThemeDidChange(VerticalSlider_changeEvent);
+            ThemeMonitor.GetInstance().changeEvent += new ThemeDidChange(VerticalSlider_changeEvent);
             updateTheme();
             updateSliderImage();
             updateThumbPosition();
@@ -277,7 +284,7 @@ namespace ELTETO.Graphic
                 if (isDragging)
                 {
                     Point actualLocation = Mouse.GetPosition(this);
-                    int dif = (int)(actualLocation.Y - oldLocation.Y);
+                    Double dif = actualLocation.Y - oldLocation.Y;
                     oldLocation = actualLocation;
                     // The new top margin is clamped to [0, ActualHeight - thumb height], keeping
                     // the thumb inside the control.
