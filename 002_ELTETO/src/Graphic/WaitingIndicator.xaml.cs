@@ -35,6 +35,9 @@ namespace ELTETO.Graphic
 
         private int millisecondTimer = 1;
 
+        private readonly object timerLock = new object();
+        private bool animationRequested;
+
         public WaitingIndicator()
         {
             InitializeComponent();
@@ -116,9 +119,12 @@ namespace ELTETO.Graphic
 
         private void startTimeout()
         {
-            if (animationTimer != null)
+            lock (timerLock)
             {
-                animationTimer.Start();
+                if (animationTimer != null && animationRequested)
+                {
+                    animationTimer.Start();
+                }
             }
         }
 
@@ -131,6 +137,8 @@ namespace ELTETO.Graphic
             // Stopping first means a second StartAnimating call does not start the spin on top of
             // a running one.
             StopAnimating();
+            lock (timerLock)
+                animationRequested = true;
 
             // nuovo thread, perchè altrimenti la view bloccava il rendering fino alla fine del progresso
             Thread oThread = new Thread(new ThreadStart(startTimeout));
@@ -144,8 +152,12 @@ namespace ELTETO.Graphic
 
         public void StopAnimating()
         {
-            if (animationTimer.Enabled)
-                animationTimer.Stop();
+            lock (timerLock)
+            {
+                animationRequested = false;
+                if (animationTimer.Enabled)
+                    animationTimer.Stop();
+            }
         }
 
         public void UpdateTitle(string value)
