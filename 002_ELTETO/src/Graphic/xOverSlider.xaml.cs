@@ -342,6 +342,7 @@ namespace ELTETO.Graphic
             // Focus makes this thumb the target of the wheel and arrow keys. Capture keeps
             // MouseMove arriving after the pointer leaves the thumb, and it tells thumb_MouseMove
             // which thumb is being dragged.
+            isDragging = false;
             if ((Image)sender == hpfThumbImage)
             {
                 hpfThumbImage.Focus();
