@@ -62,6 +62,7 @@ namespace ELTETO.MassProduction
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             Connector.GetInstance().NotRemoveAll = false;
+            DSPDevice.GetInstance().changeEvent -= DSPDevice_changeEvent;
             closingEvent?.Invoke(this);
         }
 
@@ -85,6 +86,16 @@ namespace ELTETO.MassProduction
             checkBoxAnalog12.IsChecked = false;
             checkBoxAnalog34.IsChecked = false;
             checkBoxAnalog56.IsChecked = false;
+
+            checkBoxV9.Checked -= CheckBox_CheckedChanged;
+            checkBoxV5.Checked -= CheckBox_CheckedChanged;
+            checkBoxV0.Checked -= CheckBox_CheckedChanged;
+            checkBoxUSB.Checked -= CheckBox_CheckedChanged;
+            checkBoxToslink.Checked -= CheckBox_CheckedChanged;
+            checkBoxOutput.Checked -= CheckBox_CheckedChanged;
+            checkBoxAnalog12.Checked -= CheckBox_CheckedChanged;
+            checkBoxAnalog34.Checked -= CheckBox_CheckedChanged;
+            checkBoxAnalog56.Checked -= CheckBox_CheckedChanged;
 
             checkBoxV9.IsHitTestVisible = false;
             checkBoxV5.IsHitTestVisible = false;
