@@ -190,6 +190,8 @@ namespace ELTETO
         {
             // Stops sampling so no points are added after the window closes.
             updateTimer.Stop();
+            DSPCultures.GetInstance().cultureChangeEvent -= MonitorWindow_cultureChangeEvent;
+            ThemeMonitor.GetInstance().changeEvent -= new ThemeDidChange(MonitorWindow_changeEvent);
         }
 
         private void startTimer()
