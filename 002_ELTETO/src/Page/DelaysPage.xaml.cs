@@ -275,7 +275,9 @@ namespace ELTETO.Page
                         {
                             // The invariant culture parses the dot decimal separator that
                             // numericTextBoxInput allows.
-                            double distance = double.Parse(tb.Text, CultureInfo.InvariantCulture);
+                            double distance;
+                            if (!double.TryParse(tb.Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out distance))
+                                distance = -1;
                             distances.Add(distance);
                         }
                         else
@@ -373,7 +375,7 @@ namespace ELTETO.Page
                     // Starts from every channel's current delay, indexed by ChannelTag, so
                     // channels that no slot refers to keep their value. Slot results then
                     // overwrite the entries of their chosen channels.
-                    UInt16[] delayValues = new UInt16[chList.Count];
+                    UInt16[] delayValues = new UInt16[listOfChannel.Count];
                     foreach (Channel ch in listOfChannel) {
                         delayValues[ch.ChannelTag] =(UInt16)ch.Delay;
                     }
