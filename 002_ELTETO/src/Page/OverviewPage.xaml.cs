@@ -86,6 +86,10 @@ namespace ELTETO.Page
         /// </summary>
         System.Drawing.Graphics graphics;
         /// <summary>
+        /// Set once the selectors have received their menu entries and handler.
+        /// </summary>
+        bool selectorsInitialized;
+        /// <summary>
         /// Holds DPI divided by 96. At 144 DPI both scales are 1.5, so the chart's 1150 x 470
         /// becomes 1725 x 705 pixels.
         /// </summary>
@@ -130,6 +134,7 @@ namespace ELTETO.Page
             graphics = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
             xScale = graphics.DpiX / 96;
             yScale = graphics.DpiY / 96;
+            graphics.Dispose();
 
             // The variable is declared before it is assigned so the callback can capture it and
             // dispose its own timer.
@@ -198,6 +203,12 @@ namespace ELTETO.Page
         {
             Console.WriteLine("hostForm size actual " + hostForm.ActualWidth + ", " + hostForm.ActualHeight);
 
+            if (bodeDiagram != null)
+            {
+                updateBodeDiagram();
+                return;
+            }
+
             // Size and Location are in pixels, so both are multiplied by the DPI scales. At 96 DPI
             // the chart is 1150 x 470 placed at -55, -15, which shifts it up and left inside its
             // panel.
@@ -224,6 +235,7 @@ namespace ELTETO.Page
             // Without a selected setup, no items are added and no handler is attached.
             Setup current = DSPDevice.GetInstance().SelectedSetup;
             if (current == null) return;
+            if (selectorsInitialized) return;
 
             // Entry i belongs to chSelectorList[i]. It is the saved index for that channel, or 0
             // when nothing was saved.
@@ -267,6 +279,7 @@ namespace ELTETO.Page
                 // index.
                 item.selectionEvent += new SelectorButtonDidChangeIndex(Button_selectionEvent);
             }
+            selectorsInitialized = true;
         }
 
         // Обновление всех ярлыков каналов //
@@ -304,6 +317,7 @@ namespace ELTETO.Page
         // Обновить значения диаграммы Боде
         void updateBodeDiagram()
         {
+            if (bodeDiagram == null) return;
             // Отчищаем диаграмму и заполняем новыми AND выбранными каналами
             bodeDiagram.Graph.Series.Clear();
             // Stays true until some channel yields a response list. In that case the flat fallback
@@ -320,7 +334,7 @@ namespace ELTETO.Page
                 // если вид кнопки 1 - полный - включены все АЧХ всех каналов
                 // если вид кнопки 2 - включены АЧХ банков кроссоверов всех каналов
                 // если вид кнопки 3 - отключены АЧХ банков кроссоверов всех каналов
-                if (currentSetup.areChangesAllowed())
+                if (currentSetup != null && currentSetup.areChangesAllowed())
                 {
                     // Index 1 draws the full response, 2 the crossover response and 3 the EQ
                     // response. Index 0 leaves array null, so that channel adds no series.
@@ -475,6 +489,7 @@ namespace ELTETO.Page
         {
             // An animation start hides the chart host, and any other value shows it again. Hidden
             // keeps its layout space, so the page does not reflow.
+            if (hostForm == null) return;
             if (animation == WaitingAnimation.AnimationStart)
                 hostForm.Visibility = Visibility.Hidden;
             else
@@ -500,10 +515,10 @@ namespace ELTETO.Page
             // Метки каналов изменены
             if (TypeChangeEnum.DSP_ALL_ALIASES_WRITTEN == change)
             {
-                // A finished alias write redraws only the chart. The channel labels are refilled
-                // by updateLabels on the next Loaded.
+                // A finished alias write refills the channel labels and redraws the chart.
                 Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
+                    updateLabels();
                     // перерисовать диаграмму
                     updateBodeDiagram();
                 }));
