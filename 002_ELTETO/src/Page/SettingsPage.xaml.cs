@@ -107,6 +107,7 @@ namespace ELTETO.Page
 	        // Item order must match the Theme enum: index 0 is Day and index 1 is Night, because
 	        // ThemeButton_selectionEvent casts the index to Theme and updateSoftwareInfo casts
 	        // back.
+	        themeButton.clearItemsList();
 	        themeButton.addItem(LocalizerStrings.LocalizeString("Day", "Day"));
             themeButton.addItem(LocalizerStrings.LocalizeString("Night", "Night"));
             themeButton.selectionEvent += ThemeButton_selectionEvent;
@@ -124,6 +125,7 @@ namespace ELTETO.Page
 	        // The language list keeps the order returned by getAvailableCultures;
 	        // LangButton_selectionEvent fetches the list again and picks by the same index, so
 	        // both calls must return cultures in the same order.
+	        langButton.clearItemsList();
 	        List<System.Globalization.CultureInfo> languajes = DSPCultures.GetInstance().getAvailableCultures();
 	        foreach (var culture in languajes)
 	        {
@@ -135,11 +137,13 @@ namespace ELTETO.Page
 	        // Eleven items, "0s" to "10s", so the list index equals the delay in seconds: choosing
 	        // "3s" is index 3 and sends changeSwitchOnDelay(3), and a device value of 3 selects
 	        // "3s".
+	        switchOnButton.clearItemsList();
 	        for (int i = 0; i <= 10; i++)
 	        {
                 switchOnButton.addItem(i.ToString() + "s");
             }
             switchOnButton.selectionEvent += SwitchOnButton_selectionEvent;
+            switchOffButton.clearItemsList();
 
             for (int i = 0; i <= 10; i++)
             {
@@ -184,6 +188,25 @@ namespace ELTETO.Page
 
             WiFiModule.SharedModule().statusEvent -=
                         new WifiFWStatusDidChengeEvent(SettingsPage_statusEventWiFiModule);
+            WiFiModule.SharedModule().donwloadInterfaceList.Remove(this);
+            WiFiModule.SharedModule().updateInterfaceList.Remove(this);
+
+            autoremoteButton.clickEvent -= AutoremoteButton_clickEvent;
+            autoSwitchButton.clickEvent -= AutoswitchButton_clickEvent;
+            swDownloadButton.clickEvent -= SwDownloadButton_clickEvent;
+            fwDownloadButton.clickEvent -= FwDownloadButton_clickEvent;
+            themeButton.selectionEvent -= ThemeButton_selectionEvent;
+            channelButton.selectionEvent -= ChannelButton_selectionEvent;
+            encryptionButton.selectionEvent -= EncryptionButton_selectionEvent;
+            certificatesButton.clickEvent -= CertificatesButton_clickEvent;
+            wifiFwDownloadButton.clickEvent -= WifiFwDownloadButton_clickEvent;
+            wifiFwUploadButton.clickEvent -= WifiFwUploadButton_clickEvent;
+            wifiUndoButton.clickEvent -= WifiUndoButton_clickEvent;
+            wifiApplyButton.clickEvent -= WifiApplyButton_clickEvent;
+            ssidValueTextBox.TextChanged -= SsidTextBox_TextChanged;
+            langButton.selectionEvent -= LangButton_selectionEvent;
+            switchOnButton.selectionEvent -= SwitchOnButton_selectionEvent;
+            switchOffButton.selectionEvent -= SwitchOffButton_selectionEvent;
 		}
         #endregion
 
