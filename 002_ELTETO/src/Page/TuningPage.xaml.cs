@@ -71,6 +71,7 @@ namespace ELTETO.Page
 			graphics = Graphics.FromHwnd(IntPtr.Zero);
 			xScale = graphics.DpiX / 96.0f;
 			yScale = graphics.DpiY / 96.0f;
+			graphics.Dispose();
 
 			// The selector's item indices are matched one-to-one with positions in InputsList,
 			// both here and in the two handlers, so items must be added in list order and the list
@@ -165,6 +166,7 @@ namespace ELTETO.Page
         {
             Console.WriteLine("hostForm size actual " + hostForm.ActualWidth + ", " + hostForm.ActualHeight);
 
+            if (bodeDiagram != null) { updateBodeDiagram(); return; }
             bodeDiagram = new BodeDiagram(false);
             // Scaled to device pixels; at 1.5 scale this is 1305 by 336. That is larger than the
             // 800 by 205 host, so the chart overhangs it.
@@ -234,6 +236,7 @@ namespace ELTETO.Page
 
 			Channel currentChannel = DSPDevice.GetInstance().SelectedChannel;
 			Setup currentSetup = DSPDevice.GetInstance().SelectedSetup;
+			if (currentSetup == null || currentChannel == null) return;
             // When the selected setup allows changes, three curves are drawn: equalizers (yellow),
             // crossovers (red) and the overall channel (white, thicker). They are added in that
             // order, so the overall curve is added last.
@@ -413,6 +416,7 @@ namespace ELTETO.Page
         /// </summary>
         private void TuningPage_waitEvent(WaitingAnimation animation)
         {
+            if (hostForm == null) return;
             if (animation == WaitingAnimation.AnimationStart) hostForm.Visibility = Visibility.Hidden;
             else hostForm.Visibility = Visibility.Visible;
         }
