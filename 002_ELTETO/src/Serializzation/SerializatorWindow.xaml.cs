@@ -8,6 +8,7 @@
  * returns.
  */
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Threading;
 using DaldeLor.Logic;
@@ -70,7 +71,7 @@ namespace ELTETO.Serializzation
             // ALE802DE80412345 passes with 12345.
             string serialNumb = serialNumber.Substring(11, 5);
             int parsed;
-            if (!int.TryParse(serialNumb, out parsed))
+            if (!int.TryParse(serialNumb, NumberStyles.None, CultureInfo.InvariantCulture, out parsed))
             {
                 MessageBoxButton button = MessageBoxButton.OK;
                 MessageBoxImage icon = MessageBoxImage.Error;
