@@ -575,6 +575,7 @@ namespace ELTETO
                 blinkThread.Name = "Thread blink";
 
                 blinkThread.Start();
+                blinkThread.Join();
             }
             else if (DSPDevice.GetInstance().getChipTemperature((int)AmplifierChipEnum.AMPLIFICADOR_CH1_CH2) == DSPDeviceTemperatureStatus.CRITICAL
                      || DSPDevice.GetInstance().getChipTemperature((int)AmplifierChipEnum.AMPLIFICADOR_CH3_CH4) == DSPDeviceTemperatureStatus.CRITICAL
