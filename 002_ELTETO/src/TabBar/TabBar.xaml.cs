@@ -96,6 +96,7 @@ namespace ELTETO.TabBar
         private void updateItems()
         {
             itemsGrid.Children.Clear();
+            itemsGrid.ColumnDefinitions.Clear();
 
             foreach (TabBarItem item in itemsList)
             {
