@@ -194,7 +194,7 @@ namespace ELTETO.TabBar
         {
             // Stopping before the new Start restarts the count, so re-entering the tab waits the
             // full second again.
-            if (toolTipTimeer.Enabled == true)
+            if (toolTipTimeer != null && toolTipTimeer.Enabled == true)
                 toolTipTimeer.Stop();
             // The timer is started from a short-lived background thread that carries the culture
             // from DSPCultures. The thread ends as soon as Start returns, and IsBackground keeps
@@ -205,12 +205,13 @@ namespace ELTETO.TabBar
             thread.IsBackground = true;
             thread.Name = "Thread del Timeout";
             thread.Start();
+            thread.Join();
         }
 
         private void tabBarItem_MouseLeave(object sender, MouseEventArgs e)
         {
             // Stops a pending timer so that no tooltip appears after the pointer has left.
-            if (toolTipTimeer.Enabled == true)
+            if (toolTipTimeer != null && toolTipTimeer.Enabled == true)
                 toolTipTimeer.Stop();
             
             // The cast relies on ToolTip holding either null or a ToolTip object, which is all
