@@ -23,11 +23,22 @@ namespace ELTETO
 
             DaldeLor.Logic.DSPDevice.GetInstance().changeEvent +=
                 new DaldeLor.Logic.DSPDevicetDataDidChange(TestPanel_changeEvent);
+            Unloaded += UserControl_Unloaded;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            DaldeLor.Logic.DSPDevice.GetInstance().changeEvent -=
+                new DaldeLor.Logic.DSPDevicetDataDidChange(TestPanel_changeEvent);
+            DaldeLor.Logic.DSPDevice.GetInstance().changeEvent +=
+                new DaldeLor.Logic.DSPDevicetDataDidChange(TestPanel_changeEvent);
             updateLabel();
+        }
+
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            DaldeLor.Logic.DSPDevice.GetInstance().changeEvent -=
+                new DaldeLor.Logic.DSPDevicetDataDidChange(TestPanel_changeEvent);
         }
 
         private void updateLabel()
