@@ -87,29 +87,32 @@ namespace ELTETO.Graphic.Panels
             
             // The item order fixes the index that is cast to DSPDeviceAutoremote: 0 is OFF, 1 is
             // AC detection, 2 is DC detection.
-            switchStatusButton.addItem("OFF");
-            switchStatusButton.addItem(LocalizerStrings.LocalizeString("AC detection", "AC detection"));
-            switchStatusButton.addItem(LocalizerStrings.LocalizeString("DC detection", "DC detection"));
-            // SwitchStatusButton_enableItemEvent is asked per item and returns false only for
-            // index 2 (DC detection) when the device type is DSP_plus_relay and
-            // Connection.Connector reports a connection; every other case returns true.
-            switchStatusButton.enableItemEvent += SwitchStatusButton_enableItemEvent;
-            switchStatusButton.selectionEvent += SwitchStatusButton_selectionEvent;
+            if (thresholdItems.Count == 0)
+            {
+                switchStatusButton.addItem("OFF");
+                switchStatusButton.addItem(LocalizerStrings.LocalizeString("AC detection", "AC detection"));
+                switchStatusButton.addItem(LocalizerStrings.LocalizeString("DC detection", "DC detection"));
+                // SwitchStatusButton_enableItemEvent is asked per item and returns false only for
+                // index 2 (DC detection) when the device type is DSP_plus_relay and
+                // Connection.Connector reports a connection; every other case returns true.
+                switchStatusButton.enableItemEvent += SwitchStatusButton_enableItemEvent;
+                switchStatusButton.selectionEvent += SwitchStatusButton_selectionEvent;
 
-            // Both time selectors share one handler and both threshold selectors share another;
-            // the handlers tell them apart by comparing source with the named buttons.
-            switchOnTimeButton.selectionEvent += SwitchTimeButton_selectionEvent;
-            switchOffTimeButton.selectionEvent += SwitchTimeButton_selectionEvent;
-            switchOnThresholdButton.selectionEvent += SwitchThresholdButton_selectionEvent;
-            switchOffThresholdButton.selectionEvent += SwitchThresholdButton_selectionEvent;
+                // Both time selectors share one handler and both threshold selectors share another;
+                // the handlers tell them apart by comparing source with the named buttons.
+                switchOnTimeButton.selectionEvent += SwitchTimeButton_selectionEvent;
+                switchOffTimeButton.selectionEvent += SwitchTimeButton_selectionEvent;
+                switchOnThresholdButton.selectionEvent += SwitchThresholdButton_selectionEvent;
+                switchOffThresholdButton.selectionEvent += SwitchThresholdButton_selectionEvent;
 
-            applyButton.clickEvent += ApplyButton_clickEvent;
+                applyButton.clickEvent += ApplyButton_clickEvent;
 
-            switchStatusButton.TitleSelectable = false;
-            switchOnTimeButton.TitleSelectable = false;
-            switchOffTimeButton.TitleSelectable = false;
-            switchOnThresholdButton.TitleSelectable = false;
-            switchOffThresholdButton.TitleSelectable = false;
+                switchStatusButton.TitleSelectable = false;
+                switchOnTimeButton.TitleSelectable = false;
+                switchOffTimeButton.TitleSelectable = false;
+                switchOnThresholdButton.TitleSelectable = false;
+                switchOffThresholdButton.TitleSelectable = false;
+            }
 
             #endregion
 
@@ -140,30 +143,33 @@ namespace ELTETO.Graphic.Panels
             // Builds the threshold list 30, 40, 50, 60, 70, 80 and the time list 1, 2, 3, 4, 5,
             // then adds one item per value to each selector in list order, so selector index i
             // always stands for list element i.
-            for (int i = 30; i <= 80; i += 10)
+            if (thresholdItems.Count == 0)
             {
-                thresholdItems.Add(i);
-            }
+                for (int i = 30; i <= 80; i += 10)
+                {
+                    thresholdItems.Add(i);
+                }
 
-            for (int j = 1; j <= 5; j++)
-            {
-                timeItems.Add(j);
-            }
+                for (int j = 1; j <= 5; j++)
+                {
+                    timeItems.Add(j);
+                }
 
-            foreach (int item in thresholdItems)
-            {
-                // The on and off selectors show different text for the same raw value; for 50 the
-                // on selector shows 0.125-1.4 V and the off selector 60-450 mV.
-                switchOnThresholdButton.addItem(getOnItemStringValue(item));
-                switchOffThresholdButton.addItem(getOffItemStringValue(item));
-            }
+                foreach (int item in thresholdItems)
+                {
+                    // The on and off selectors show different text for the same raw value; for 50 the
+                    // on selector shows 0.125-1.4 V and the off selector 60-450 mV.
+                    switchOnThresholdButton.addItem(getOnItemStringValue(item));
+                    switchOffThresholdButton.addItem(getOffItemStringValue(item));
+                }
 
-            foreach (int item in timeItems)
-            {
-                // The on delay is labelled in seconds and the off delay in minutes, but both store
-                // the same raw numbers 1 to 5.
-                switchOnTimeButton.addItem(item + " s");
-                switchOffTimeButton.addItem(item + " min");
+                foreach (int item in timeItems)
+                {
+                    // The on delay is labelled in seconds and the off delay in minutes, but both store
+                    // the same raw numbers 1 to 5.
+                    switchOnTimeButton.addItem(item + " s");
+                    switchOffTimeButton.addItem(item + " min");
+                }
             }
 
             DSPDevice device = DSPDevice.GetInstance();
