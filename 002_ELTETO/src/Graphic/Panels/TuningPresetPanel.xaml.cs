@@ -43,26 +43,29 @@ namespace ELTETO.Graphic.Panels
         {
             
             //Load and Store preset buttons on Tuning view
-            presetButtonList.Add(presetButton0);
-            presetButtonList.Add(presetButton1);
-            presetButtonList.Add(presetButton2);
-            presetButtonList.Add(presetButton3);
-            presetButtonList.Add(presetButton4);
-            presetButtonList.Add(presetButton5);
-
-            for (int i = 0; i < presetButtonList.Count; i++)
+            if (presetButtonList.Count == 0)
             {
-                PresetButton b = (PresetButton)presetButtonList[i];
-                b.Setup = DSPDevice.GetInstance().getSetupWithTag(i);
-                b.SlotTag = i + 1;
-                b.selectionEvent += new PresetSelectionEvent(Button_selectionEvent);
-                b.exportEvent += new PresetExportEvent(Button_exportEvent);
-                b.importEvent += new PresetImportEvent(Button_importEvent);
-                b.factoryEvent += new PresetFactoryConfigurationEvent(Button_factoryEvent);
-                b.copyEvent += new PresetConfigurationCopyEvent(Button_copyEvent);
-                b.loadEvent += new PresetLoadFromDSPEvent(Button_loadEvent);
-                b.storeEvent += new PresetStoreToDSPEvent(Button_storeEvent);
-                b.deleteEvent += new PresetDeleteFromDSPEvent(Button_deleteEvent);
+                presetButtonList.Add(presetButton0);
+                presetButtonList.Add(presetButton1);
+                presetButtonList.Add(presetButton2);
+                presetButtonList.Add(presetButton3);
+                presetButtonList.Add(presetButton4);
+                presetButtonList.Add(presetButton5);
+
+                for (int i = 0; i < presetButtonList.Count; i++)
+                {
+                    PresetButton b = (PresetButton)presetButtonList[i];
+                    b.Setup = DSPDevice.GetInstance().getSetupWithTag(i);
+                    b.SlotTag = i + 1;
+                    b.selectionEvent += new PresetSelectionEvent(Button_selectionEvent);
+                    b.exportEvent += new PresetExportEvent(Button_exportEvent);
+                    b.importEvent += new PresetImportEvent(Button_importEvent);
+                    b.factoryEvent += new PresetFactoryConfigurationEvent(Button_factoryEvent);
+                    b.copyEvent += new PresetConfigurationCopyEvent(Button_copyEvent);
+                    b.loadEvent += new PresetLoadFromDSPEvent(Button_loadEvent);
+                    b.storeEvent += new PresetStoreToDSPEvent(Button_storeEvent);
+                    b.deleteEvent += new PresetDeleteFromDSPEvent(Button_deleteEvent);
+                }
             }
             int selectedSlot = DSPDevice.GetInstance().SelectedPreset;
 
