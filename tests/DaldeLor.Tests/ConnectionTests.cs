@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using DaldeLor.Help;
 using DaldeLor.Logic;
 using DaldeLor.Logic.Channels;
 using DaldeLor.Logic.Connection;
@@ -76,6 +79,7 @@ namespace DaldeLor.Tests
         [Theory]
         [InlineData("030125", 0x01)]
         [InlineData("030200", 0x03)]
+        [InlineData("03x200", 0x01)]
         public void RefusesAnOlderFirmwareOrAnotherKindOfDevice(string firmware, byte variant)
         {
             using (var s = new DeviceSession())
@@ -89,6 +93,24 @@ namespace DaldeLor.Tests
                 Assert.False(Connector.Connected());
                 Assert.IsType<NotConnectedState>(Connector.GetInstance().CurrentState);
                 Assert.Null(s.Device.Firmware);
+            }
+        }
+
+        // An amplifier port that takes the connection but never answers: the reply timeout gives up.
+        [Fact]
+        public void GivesUpWhenTheAmplifierNeverAnswers()
+        {
+            using (var s = new DeviceSession())
+            {
+                var silent = new TcpListener(IPAddress.Loopback, 0);
+                silent.Start();
+                DSPGeneralSettings.GetInstance().setIntForKey(Constants.kPortNumberKey, ((IPEndPoint)silent.LocalEndpoint).Port);
+
+                Connector.GetInstance().connectToDevice();
+
+                DeviceSession.Wait(() => s.Saw(TypeChangeEnum.ConnectionDisabled), 15000);
+                Assert.IsType<NotConnectedState>(Connector.GetInstance().CurrentState);
+                silent.Stop();
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using DaldeLor.Logic;
 using DaldeLor.Logic.Channels;
@@ -27,6 +29,21 @@ namespace DaldeLor.Tests
         Channel Ch(int index)
         {
             return (Channel)device.Channels[index];
+        }
+
+        // A frame may reach the program cut across two reads, even inside its header.
+        [Fact]
+        public void AFrameCutAcrossTwoReadsIsReadWhole()
+        {
+            var state = new ConnectedState { Subject = Connector.GetInstance() };
+            var socket = new DSPSocket("127.0.0.1", 0);
+            FieldInfo read = typeof(DSPSocket).GetField("readBuffer", BindingFlags.NonPublic | BindingFlags.Instance);
+            byte[] frame = { 0xAA, 0x55, 0xF0, 0x23, 0x04, 0x00, 0x00, 0x16, 0x05 };
+            read.SetValue(socket, frame.Take(3).ToArray());
+            state.HandleSocketEventHasBytesAvailabl(socket);
+            read.SetValue(socket, frame.Skip(3).ToArray());
+            state.HandleSocketEventHasBytesAvailabl(socket);
+            Assert.Equal(new[] { -22, -5 }, new[] { device.MasterVolume, device.SubVolume });
         }
 
         [Fact]

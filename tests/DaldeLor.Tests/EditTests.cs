@@ -97,6 +97,9 @@ namespace DaldeLor.Tests
             Edit(() => device.setDefaultAllEQ(O()), () => Band(0x40, 2, 3)[2] == 61 && other.BandGain == 0);
             Edit(() => device.changeParametricFreeEqParameter(free, ch, -4, EqParameter.Gain, O()), () => Band(0x43, 2, 3)[2] == 61 - 4 && free.BandGain == -4);
             Edit(() => device.setDefaultAllFreeEQ(O()), () => Band(0x43, 2, 3)[2] == 61 && free.BandGain == 0);
+            // A band of a channel other than the selected one goes to that channel.
+            Edit(() => device.changeParametricEqParameter(Ch(3).Bands[5], Ch(3), 2.0, EqParameter.QFactor, O()), () => Band(0x40, 3, 5)[0] == 4 && Ch(3).Bands[5].QFactor == 2.0);
+            Assert.Equal(9, Band(0x40, 2, 5)[0]);
         }
 
         [Fact]
@@ -149,7 +152,7 @@ namespace DaldeLor.Tests
             Channel ch = Ch(4);
             Edit(() => device.changeChannelOutputLevel(ch, -20, O()), () => ch.OutputLevel == -20);
             Edit(() => device.muteChannel(ch, true), () => ch.Mute);
-            Edit(() => device.defaultConfigurationForChannel(ch), () => Live(0x21)[4] == 0 && Set(0x22)[4] == 0 && Live(0x30)[4 * 6 + 4] == 2 && ch.OutputLevel == 0 && !ch.Mute && ch.HighPassFilter.Slope == 12);
+            Edit(() => device.defaultConfigurationForChannel(ch), () => Live(0x21)[4] == 0 && Set(0x22)[4] == 0 && Live(0x30)[4 * 6 + 4] == 2 && Live(0x30)[4 * 6 + 5] == Filter.StepForFc(2986) + 1 && ch.OutputLevel == 0 && !ch.Mute && ch.HighPassFilter.Slope == 12);
         }
 
         // The channel button's default on a private preset, on a channel other than the selected one.

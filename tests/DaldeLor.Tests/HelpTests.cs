@@ -98,6 +98,25 @@ namespace DaldeLor.Tests
                 Assert.ThrowsAny<System.Exception>(() => Setup.ValidateConfiguration(json));
         }
 
+        // Crossover slopes are 0 to 30 dB in steps of 6; a delay above the limit is cut to it.
+        [Theory]
+        [InlineData("lpf", 36)]
+        [InlineData("lpf", 7)]
+        [InlineData("hpf", 7)]
+        public void ValidateConfigurationRejectsASlopeOffTheSteps(string filter, int slope)
+        {
+            DSPDevice device = TestDevice.Fresh(DSPDeviceEnum.IXVEVIK_E800);
+            string text = new JavaScriptSerializer().Serialize(device.getCurrentConfiguration());
+            Dictionary<string, object> json = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(text);
+            var channel = (Dictionary<string, object>)((System.Collections.ArrayList)((Dictionary<string, object>)json["configuration"])["channels"])[0];
+            channel["delay"] = 1500;
+            Setup.ValidateConfiguration(json);
+            Assert.Equal(Constants.kMaxDelayTick, channel["delay"]);
+
+            ((Dictionary<string, object>)channel[filter])["slope"] = slope;
+            Assert.ThrowsAny<System.Exception>(() => Setup.ValidateConfiguration(json));
+        }
+
         [Fact]
         public void APrivatePresetWithoutCertificateCannotBeChanged()
         {
