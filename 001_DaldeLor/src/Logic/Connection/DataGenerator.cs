@@ -34,7 +34,7 @@ namespace DaldeLor.Logic.Connection
 
             switch (command.Type) {
                 case CommandType.SetAutomaticDigitalInputSwitch:
-                    Dictionary<string, object> values15 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values15 = command.DataValues;
 
                     if(values15 != null)
                     {
@@ -53,7 +53,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.SetPowerSupply:
-                    Dictionary<string, object> values1 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values1 = command.DataValues;
 
                     if(values1 != null)
                     {
@@ -63,7 +63,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.SetSpeakerTestBypass:
-                    Dictionary<string, object> values2 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values2 = command.DataValues;
 
                     if(values2 != null)
                     {
@@ -73,7 +73,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.SetExternalSwitchSelection:
-                    Dictionary<string, object> values3 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values3 = command.DataValues;
 
                     if(values3 != null)
                     {
@@ -87,7 +87,7 @@ namespace DaldeLor.Logic.Connection
                     data[0] = 0x00;
                     break;
                 case CommandType.SetDigitalInputGain:
-                    Dictionary<string, object> values4 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values4 = command.DataValues;
 
                     if(values4 != null)
                     {
@@ -105,7 +105,7 @@ namespace DaldeLor.Logic.Connection
                 case CommandType.GetRemoteControllerSourceGain:
                     break;
                 case CommandType.SetRemoteControllerSourceGain:
-                    Dictionary<string, object> values6 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values6 = command.DataValues;
 
                     if(values6 != null)
                     {
@@ -123,7 +123,7 @@ namespace DaldeLor.Logic.Connection
                 case CommandType.GetExtraGain:
                     break;
                 case CommandType.SetExtraGain:
-                    Dictionary<string, object> values7 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values7 = command.DataValues;
 
                     if(values7 != null)
                     {
@@ -139,7 +139,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.SetSerialNumber:
-                    Dictionary<string, object> values8 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values8 = command.DataValues;
 
                     if(values8 != null)
                     {
@@ -157,7 +157,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.GetPresetOwner:
-                    Dictionary<string, object> values9 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values9 = command.DataValues;
 
                     if(values9 != null)
                     {
@@ -172,7 +172,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.SetPresetOwner:
-                    Dictionary<string, object> values10 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values10 = command.DataValues;
 
                     if(values10 != null)
                     {
@@ -197,7 +197,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.GetSetupTitle:
-                    Dictionary<string, object> values11 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values11 = command.DataValues;
 
                     if(values11 != null)
                     {
@@ -212,7 +212,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.SetSetupTitle:
-                    Dictionary<string, object> values12 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values12 = command.DataValues;
 
                     if(values12 != null)
                     {
@@ -240,7 +240,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.SetEnabledInput:
-                    Dictionary<string, object> values14 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values14 = command.DataValues;
 
                     if(values14 != null)
                     {
@@ -258,7 +258,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.SaveSlot:
-                    Dictionary<string, object> values16 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values16 = command.DataValues;
 
                     if(values16 != null)
                     {
@@ -271,7 +271,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.DeleteSlot:
-                    Dictionary<string, object> values17 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values17 = command.DataValues;
 
                     if(values17 != null)
                     {
@@ -284,7 +284,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.LoadSLot:
-                    Dictionary<string, object> values20 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values20 = command.DataValues;
 
                     if(values20 != null)
                     {
@@ -297,7 +297,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.ReadSlot:
-                    Dictionary<string, object> values24 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values24 = command.DataValues;
 
                     if(values24 != null)
                     {
@@ -310,7 +310,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.SetMasterVolume:
-                    Dictionary<string, object> values25 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values25 = command.DataValues;
 
                     if(values25 != null)
                     {
@@ -328,7 +328,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.SetVolumeLock:
-                    Dictionary<string, object> values26 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values26 = command.DataValues;
 
                     if(values26 != null)
                     {
@@ -349,7 +349,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.SetSelectedInput:
-                    Dictionary<string, object> values27 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values27 = command.DataValues;
 
                     if(values27 != null)
                     {
@@ -368,7 +368,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.GetChannelConfiguration:
-                    Dictionary<string, object> values28 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values28 = command.DataValues;
                     data = new byte[1];
 
                     if(values28.ContainsKey("slot"))
@@ -377,7 +377,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.SetChannelConfiguration:
-                    Dictionary<string, object> values29 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values29 = command.DataValues;
 
                     if(values29 != null)
                     {
@@ -401,7 +401,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.GetAttenuation:
-                    Dictionary<string, object> values30 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values30 = command.DataValues;
                     data = new byte[1];
 
                     if(values30.ContainsKey("slot"))
@@ -410,7 +410,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.SetAttenuation:
-                    Dictionary<string, object> values31 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values31 = command.DataValues;
 
                     if(values31 != null)
                     {
@@ -435,7 +435,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.GetAnalogRouting:
-                    Dictionary<string, object> values32 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values32 = command.DataValues;
                     data = new byte[1];
 
                     if(values32.ContainsKey("slot"))
@@ -445,7 +445,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.SetAnalogRouting:
-                    Dictionary<string, object> values33 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values33 = command.DataValues;
 
                     if(values33 != null)
                     {
@@ -474,7 +474,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.GetUSBRouting:
-                    Dictionary<string, object> values34 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values34 = command.DataValues;
                     data = new byte[1];
 
                     if(values34.ContainsKey("slot"))
@@ -484,7 +484,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.SetUSBRouting:
-                    Dictionary<string, object> values35 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values35 = command.DataValues;
 
                     if(values35 != null)
                     {
@@ -513,7 +513,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.GetToslinkRouting:
-                    Dictionary<string, object> values36 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values36 = command.DataValues;
                     data = new byte[1];
 
                     if(values36.ContainsKey("slot"))
@@ -523,7 +523,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.SetToslinkRouting:
-                    Dictionary<string, object> values37 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values37 = command.DataValues;
 
                     if(values37 != null)
                     {
@@ -551,7 +551,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.SetChannelOutputLevel:
-                    Dictionary<string, object> values38 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values38 = command.DataValues;
                     if(values38 != null)
                     {
                         data = new byte[9];
@@ -573,7 +573,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.GetChannelOutputLevel:
-                    Dictionary<string, object> values39 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values39 = command.DataValues;
                     data = new byte[1];
 
                     if(values39.ContainsKey("slot"))
@@ -583,7 +583,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.SetChannelFreeOutputLevel:
-                    Dictionary<string, object> values40 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values40 = command.DataValues;
                     if(values40 != null)
                     {
                         data = new byte[9];
@@ -605,7 +605,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.GetChannelFreeOutputLevel:
-                    Dictionary<string, object> values41 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values41 = command.DataValues;
                     data = new byte[1];
 
                     if(values41.ContainsKey("slot"))
@@ -616,7 +616,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.SetChannelPhase:
-                    Dictionary<string, object> values42 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values42 = command.DataValues;
                     if(values42 != null)
                     {
                         data = new byte[9];
@@ -638,7 +638,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.GetChannelPhase:
-                    Dictionary<string, object> values43 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values43 = command.DataValues;
                     data = new byte[1];
 
                     if(values43.ContainsKey("slot"))
@@ -648,7 +648,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.SetChannelDelay:
-                    Dictionary<string, object> values44 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values44 = command.DataValues;
                     if(values44 != null)
                     {
                         data = new byte[1 + (8 * 2)];
@@ -678,7 +678,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.GetChannelDelay:
-                    Dictionary<string, object> values45 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values45 = command.DataValues;
                     data = new byte[1];
 
                     if(values45.ContainsKey("slot"))
@@ -689,7 +689,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.GetChannelDelayBypass:
-                    Dictionary<string, object> values46 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values46 = command.DataValues;
                     data = new byte[1];
 
                     if(values46.ContainsKey("slot"))
@@ -699,7 +699,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.SetChannelDelayBypass:
-                    Dictionary<string, object> values47 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values47 = command.DataValues;
                     if(values47 != null)
                     {
                         data = new byte[9];
@@ -721,7 +721,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.SetChannelFreeDelay:
-                    Dictionary<string, object> values48 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values48 = command.DataValues;
                     if(values48 != null)
                     {
                         data = new byte[1 + (8 * 2)];
@@ -751,7 +751,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.GetChannelFreeDelay:
-                    Dictionary<string, object> values49 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values49 = command.DataValues;
                     data = new byte[1];
 
                     if(values49.ContainsKey("slot"))
@@ -760,7 +760,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.SetBandConfiguration:
-                    Dictionary<string, object> values50 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values50 = command.DataValues;
                     if(values50 != null)
                     {
                         data = new byte[1 + 2 + 20 + 3];
@@ -816,7 +816,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.GetBandBypass:
-                    Dictionary<string, object> values51 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values51 = command.DataValues;
                     data = new byte[1];
 
                     if(values51.ContainsKey("slot"))
@@ -825,7 +825,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.SetBandBypass:
-                    Dictionary<string, object> values52 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values52 = command.DataValues;
 
                     if(values52 != null)
                     {
@@ -849,7 +849,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.GetBandConfiguration:
-                    Dictionary<string, object> values53 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values53 = command.DataValues;
 
                     if(values53 != null)
                     {
@@ -873,7 +873,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.SetFreeBandConfiguration:
-                    Dictionary<string, object> values54 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values54 = command.DataValues;
                     if(values54 != null)
                     {
                         data = new byte[1 + 2 + 20 + 3]; // 1 slot + 2 band info + 5 coeffs + 3 steps
@@ -929,7 +929,7 @@ namespace DaldeLor.Logic.Connection
                     }
                     break;
                 case CommandType.GetFreeBandConfiguration:
-                    Dictionary<string, object> values55 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values55 = command.DataValues;
 
                     if(values55 != null)
                     {
@@ -953,7 +953,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.GetBandMaskConfiguration:
-                    Dictionary<string, object> values56 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values56 = command.DataValues;
                     data = new byte[1];
 
                     if(values56 != null)
@@ -966,7 +966,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.GetxOverConfiguration:
-                    Dictionary<string, object> values57 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values57 = command.DataValues;
                     if(values57 != null)
                     {
                         data = new byte[4];
@@ -983,7 +983,7 @@ namespace DaldeLor.Logic.Connection
 
                     break;
                 case CommandType.SetxOverConfiguration:
-                    Dictionary<string, object> values58 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values58 = command.DataValues;
                     if(values58 != null)
                     {
                         data = new byte[1 + 3 + 20 + 4]; // 1 slot + 3 band info + 5 coeffs + 4 Filter parameters
@@ -1066,7 +1066,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.GetxOverBypass:
-                    Dictionary<string, object> values59 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values59 = command.DataValues;
 
                     if(values59 != null)
                     {
@@ -1080,7 +1080,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.GetChannelMuting:
-                    Dictionary<string, object> values60 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values60 = command.DataValues;
 
                     if(values60 != null)
                     {
@@ -1094,7 +1094,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.SetChannelMuting:
-                    Dictionary<string, object> values61 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values61 = command.DataValues;
 
                     if(values61 != null)
                     {
@@ -1123,7 +1123,7 @@ namespace DaldeLor.Logic.Connection
                 case CommandType.GetDSPSwitchOnOffDelay:
                     break;
                 case CommandType.SetDSPSwitchOnOffDelay:
-                    Dictionary<string, object> values62 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values62 = command.DataValues;
                     data = new byte[2];
 
                     if(values62 != null)
@@ -1143,7 +1143,7 @@ namespace DaldeLor.Logic.Connection
                 case CommandType.GetDSPAutoremote:
                     break;
                 case CommandType.SetDSPAutoremote:
-                    Dictionary<string, object> values63 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values63 = command.DataValues;
                     data = new byte[5];
 
                     if(values63 != null)
@@ -1178,7 +1178,7 @@ namespace DaldeLor.Logic.Connection
                 case CommandType.GetRemoteSetup:
                     break;
                 case CommandType.SetRemoteSetup:
-                    Dictionary<string, object> values64 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values64 = command.DataValues;
                     data = new byte[6];
 
                     if(values64 != null)
@@ -1216,7 +1216,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.SetRMSReadback:
-                    Dictionary<string, object> values65 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values65 = command.DataValues;
                     data = new byte[1];
 
                     if(values65 != null)
@@ -1229,7 +1229,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.SetOUTRMSReadback:
-                    Dictionary<string, object> values66 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values66 = command.DataValues;
                     data = new byte[1];
 
                     if(values66 != null)
@@ -1244,7 +1244,7 @@ namespace DaldeLor.Logic.Connection
                 case CommandType.GetBarcode:
                     break;
                 case CommandType.SetBarcode:
-                    Dictionary<string, object> values67 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values67 = command.DataValues;
                     if(values67 != null)
                     {
                         string barcodeValue = (string)values67["kBarcodeValue"];
@@ -1255,7 +1255,7 @@ namespace DaldeLor.Logic.Connection
                 case CommandType.GetBridgedChannels:
                     break;
                 case CommandType.SetBridgedChannels:
-                    Dictionary<string, object> values68 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values68 = command.DataValues;
                     data = new byte[8];
 
                     if(values68 != null)
@@ -1273,7 +1273,7 @@ namespace DaldeLor.Logic.Connection
                     break;
 
                 case CommandType.SetLoadChannels:
-                    Dictionary<string, object> values69 = command.DataValues as Dictionary<string, object>;
+                    Dictionary<string, object> values69 = command.DataValues;
                     data = new byte[8];
 
                     if(values69 != null)
