@@ -494,73 +494,73 @@ namespace DaldeLor.Logic {
                     }
                 }
 
-                Dictionary<String, Object> mshMemoryLowpassParameters = new Dictionary<string, object>();
+                Dictionary<String, Object> lowpassMemoryParameters = new Dictionary<string, object>();
 
 
-                mshMemoryLowpassParameters.Add("filter", lowPass);
-                mshMemoryLowpassParameters.Add("slot", 0);
-                mshMemoryLowpassParameters.Add("coeffs", temp1);
-                mshMemoryLowpassParameters.Add("slope", slope);
-                mshMemoryLowpassParameters.Add("bypass", bypass);
-                mshMemoryLowpassParameters.Add("channelMask", chMask);
-                mshMemoryLowpassParameters.Add("bench", 0);
-                mshMemoryLowpassParameters.Add("slopeValue", (slope / 6));
-                mshMemoryLowpassParameters.Add("fcValue", Filter.StepForFc(fc));
-                mshMemoryLowpassParameters.Add("type", type);
-                mshMemoryLowpassParameters.Add("notRemove", true);
+                lowpassMemoryParameters.Add("filter", lowPass);
+                lowpassMemoryParameters.Add("slot", 0);
+                lowpassMemoryParameters.Add("coeffs", temp1);
+                lowpassMemoryParameters.Add("slope", slope);
+                lowpassMemoryParameters.Add("bypass", bypass);
+                lowpassMemoryParameters.Add("channelMask", chMask);
+                lowpassMemoryParameters.Add("bench", 0);
+                lowpassMemoryParameters.Add("slopeValue", (slope / 6));
+                lowpassMemoryParameters.Add("fcValue", Filter.StepForFc(fc));
+                lowpassMemoryParameters.Add("type", type);
+                lowpassMemoryParameters.Add("notRemove", true);
 
 
 
                 // 2nd phase
-                Command xoverMemoryLowpassCommmand1 = new Command(CommandType.SetxOverConfiguration, mshMemoryLowpassParameters);
+                Command xoverMemoryLowpassCommmand1 = new Command(CommandType.SetxOverConfiguration, lowpassMemoryParameters);
                 xoverMemoryLowpassCommmand1.TypeChange = TypeChangeEnum.NoneChange;
                 Connector.GetInstance().sendCommand(xoverMemoryLowpassCommmand1);
 
 
 
-                Dictionary<String, Object> mshMemoryLowpassParameters2 = new Dictionary<string, object>();
+                Dictionary<String, Object> lowpassMemoryParameters2 = new Dictionary<string, object>();
 
 
-                mshMemoryLowpassParameters2.Add("filter", lowPass);
-                mshMemoryLowpassParameters2.Add("slot", 0);
-                mshMemoryLowpassParameters2.Add("coeffs", temp2);
-                mshMemoryLowpassParameters2.Add("slope", slope);
-                mshMemoryLowpassParameters2.Add("bypass", bypass);
-                mshMemoryLowpassParameters2.Add("channelMask", chMask);
-                mshMemoryLowpassParameters2.Add("bench", 1);
-                mshMemoryLowpassParameters2.Add("slopeValue", (slope / 6));
-                mshMemoryLowpassParameters2.Add("fcValue", Filter.StepForFc(fc));
-                mshMemoryLowpassParameters2.Add("type", type);
-                mshMemoryLowpassParameters2.Add("notRemove", true);
+                lowpassMemoryParameters2.Add("filter", lowPass);
+                lowpassMemoryParameters2.Add("slot", 0);
+                lowpassMemoryParameters2.Add("coeffs", temp2);
+                lowpassMemoryParameters2.Add("slope", slope);
+                lowpassMemoryParameters2.Add("bypass", bypass);
+                lowpassMemoryParameters2.Add("channelMask", chMask);
+                lowpassMemoryParameters2.Add("bench", 1);
+                lowpassMemoryParameters2.Add("slopeValue", (slope / 6));
+                lowpassMemoryParameters2.Add("fcValue", Filter.StepForFc(fc));
+                lowpassMemoryParameters2.Add("type", type);
+                lowpassMemoryParameters2.Add("notRemove", true);
 
 
 
                 // 2nd phase
-                Command xoverMemoryLowpassCommmand2 = new Command(CommandType.SetxOverConfiguration, mshMemoryLowpassParameters2);
+                Command xoverMemoryLowpassCommmand2 = new Command(CommandType.SetxOverConfiguration, lowpassMemoryParameters2);
                 xoverMemoryLowpassCommmand2.TypeChange = TypeChangeEnum.NoneChange;
                 Connector.GetInstance().sendCommand(xoverMemoryLowpassCommmand2);
 
 
 
-                Dictionary<String, Object> mshMemoryLowpassParameters3 = new Dictionary<string, object>();
+                Dictionary<String, Object> lowpassMemoryParameters3 = new Dictionary<string, object>();
 
 
-                mshMemoryLowpassParameters3.Add("filter", lowPass);
-                mshMemoryLowpassParameters3.Add("slot", 0);
-                mshMemoryLowpassParameters3.Add("coeffs", temp3);
-                mshMemoryLowpassParameters3.Add("slope", slope);
-                mshMemoryLowpassParameters3.Add("bypass", bypass);
-                mshMemoryLowpassParameters3.Add("channelMask", chMask);
-                mshMemoryLowpassParameters3.Add("bench", 2);
-                mshMemoryLowpassParameters3.Add("slopeValue", (slope / 6));
-                mshMemoryLowpassParameters3.Add("fcValue", Filter.StepForFc(fc));
-                mshMemoryLowpassParameters3.Add("type", type);
-                mshMemoryLowpassParameters3.Add("notRemove", true);
+                lowpassMemoryParameters3.Add("filter", lowPass);
+                lowpassMemoryParameters3.Add("slot", 0);
+                lowpassMemoryParameters3.Add("coeffs", temp3);
+                lowpassMemoryParameters3.Add("slope", slope);
+                lowpassMemoryParameters3.Add("bypass", bypass);
+                lowpassMemoryParameters3.Add("channelMask", chMask);
+                lowpassMemoryParameters3.Add("bench", 2);
+                lowpassMemoryParameters3.Add("slopeValue", (slope / 6));
+                lowpassMemoryParameters3.Add("fcValue", Filter.StepForFc(fc));
+                lowpassMemoryParameters3.Add("type", type);
+                lowpassMemoryParameters3.Add("notRemove", true);
 
 
 
                 // 2nd phase
-                Command xoverMemoryLowpassCommmand3 = new Command(CommandType.SetxOverConfiguration, mshMemoryLowpassParameters3);
+                Command xoverMemoryLowpassCommmand3 = new Command(CommandType.SetxOverConfiguration, lowpassMemoryParameters3);
                 xoverMemoryLowpassCommmand3.TypeChange = TypeChangeEnum.NoneChange;
                 Connector.GetInstance().sendCommand(xoverMemoryLowpassCommmand3);
 
@@ -636,73 +636,73 @@ namespace DaldeLor.Logic {
                     }
                 }
 
-                Dictionary<String, Object> mshMemoryHighpassParameters = new Dictionary<string, object>();
+                Dictionary<String, Object> highpassMemoryParameters = new Dictionary<string, object>();
 
 
-                mshMemoryHighpassParameters.Add("filter", highPass);
-                mshMemoryHighpassParameters.Add("slot", 0);
-                mshMemoryHighpassParameters.Add("coeffs", temp1);
-                mshMemoryHighpassParameters.Add("slope", slope);
-                mshMemoryHighpassParameters.Add("bypass", bypass);
-                mshMemoryHighpassParameters.Add("channelMask", chMask);
-                mshMemoryHighpassParameters.Add("bench", 0);
-                mshMemoryHighpassParameters.Add("slopeValue", (slope / 6));
-                mshMemoryHighpassParameters.Add("fcValue", Filter.StepForFc(fc));
-                mshMemoryHighpassParameters.Add("type", type);
-                mshMemoryHighpassParameters.Add("notRemove", true);
+                highpassMemoryParameters.Add("filter", highPass);
+                highpassMemoryParameters.Add("slot", 0);
+                highpassMemoryParameters.Add("coeffs", temp1);
+                highpassMemoryParameters.Add("slope", slope);
+                highpassMemoryParameters.Add("bypass", bypass);
+                highpassMemoryParameters.Add("channelMask", chMask);
+                highpassMemoryParameters.Add("bench", 0);
+                highpassMemoryParameters.Add("slopeValue", (slope / 6));
+                highpassMemoryParameters.Add("fcValue", Filter.StepForFc(fc));
+                highpassMemoryParameters.Add("type", type);
+                highpassMemoryParameters.Add("notRemove", true);
 
 
 
                 // 2nd phase
-                Command xoverMemoryHighpassCommmand1 = new Command(CommandType.SetxOverConfiguration, mshMemoryHighpassParameters);
+                Command xoverMemoryHighpassCommmand1 = new Command(CommandType.SetxOverConfiguration, highpassMemoryParameters);
                 xoverMemoryHighpassCommmand1.TypeChange = TypeChangeEnum.NoneChange;
                 Connector.GetInstance().sendCommand(xoverMemoryHighpassCommmand1);
 
 
 
-                Dictionary<String, Object> mshMemoryHighpassParameters2 = new Dictionary<string, object>();
+                Dictionary<String, Object> highpassMemoryParameters2 = new Dictionary<string, object>();
 
 
-                mshMemoryHighpassParameters2.Add("filter", highPass);
-                mshMemoryHighpassParameters2.Add("slot", 0);
-                mshMemoryHighpassParameters2.Add("coeffs", temp2);
-                mshMemoryHighpassParameters2.Add("bypass", bypass);
-                mshMemoryHighpassParameters2.Add("slope", slope);
-                mshMemoryHighpassParameters2.Add("channelMask", chMask);
-                mshMemoryHighpassParameters2.Add("bench", 1);
-                mshMemoryHighpassParameters2.Add("slopeValue", (slope / 6));
-                mshMemoryHighpassParameters2.Add("fcValue", Filter.StepForFc(fc));
-                mshMemoryHighpassParameters2.Add("type", type);
-                mshMemoryHighpassParameters2.Add("notRemove", true);
+                highpassMemoryParameters2.Add("filter", highPass);
+                highpassMemoryParameters2.Add("slot", 0);
+                highpassMemoryParameters2.Add("coeffs", temp2);
+                highpassMemoryParameters2.Add("bypass", bypass);
+                highpassMemoryParameters2.Add("slope", slope);
+                highpassMemoryParameters2.Add("channelMask", chMask);
+                highpassMemoryParameters2.Add("bench", 1);
+                highpassMemoryParameters2.Add("slopeValue", (slope / 6));
+                highpassMemoryParameters2.Add("fcValue", Filter.StepForFc(fc));
+                highpassMemoryParameters2.Add("type", type);
+                highpassMemoryParameters2.Add("notRemove", true);
 
 
 
                 // 2nd phase
-                Command xoverMemoryHighpassCommmand2 = new Command(CommandType.SetxOverConfiguration, mshMemoryHighpassParameters2);
+                Command xoverMemoryHighpassCommmand2 = new Command(CommandType.SetxOverConfiguration, highpassMemoryParameters2);
                 xoverMemoryHighpassCommmand2.TypeChange = TypeChangeEnum.NoneChange;
                 Connector.GetInstance().sendCommand(xoverMemoryHighpassCommmand2);
 
 
 
-                Dictionary<String, Object> mshMemoryhighpassParameters3 = new Dictionary<string, object>();
+                Dictionary<String, Object> highpassMemoryParameters3 = new Dictionary<string, object>();
 
 
-                mshMemoryhighpassParameters3.Add("filter", highPass);
-                mshMemoryhighpassParameters3.Add("slot", 0);
-                mshMemoryhighpassParameters3.Add("coeffs", temp3);
-                mshMemoryhighpassParameters3.Add("bypass", bypass);
-                mshMemoryhighpassParameters3.Add("slope", slope);
-                mshMemoryhighpassParameters3.Add("channelMask", chMask);
-                mshMemoryhighpassParameters3.Add("bench", 2);
-                mshMemoryhighpassParameters3.Add("slopeValue", (slope / 6));
-                mshMemoryhighpassParameters3.Add("fcValue", Filter.StepForFc(fc));
-                mshMemoryhighpassParameters3.Add("type", type);
-                mshMemoryhighpassParameters3.Add("notRemove", true);
+                highpassMemoryParameters3.Add("filter", highPass);
+                highpassMemoryParameters3.Add("slot", 0);
+                highpassMemoryParameters3.Add("coeffs", temp3);
+                highpassMemoryParameters3.Add("bypass", bypass);
+                highpassMemoryParameters3.Add("slope", slope);
+                highpassMemoryParameters3.Add("channelMask", chMask);
+                highpassMemoryParameters3.Add("bench", 2);
+                highpassMemoryParameters3.Add("slopeValue", (slope / 6));
+                highpassMemoryParameters3.Add("fcValue", Filter.StepForFc(fc));
+                highpassMemoryParameters3.Add("type", type);
+                highpassMemoryParameters3.Add("notRemove", true);
 
 
 
                 // 2nd phase
-                Command xoverMemoryhighpassCommmand3 = new Command(CommandType.SetxOverConfiguration, mshMemoryhighpassParameters3);
+                Command xoverMemoryhighpassCommmand3 = new Command(CommandType.SetxOverConfiguration, highpassMemoryParameters3);
                 xoverMemoryhighpassCommmand3.TypeChange = TypeChangeEnum.NoneChange;
                 Connector.GetInstance().sendCommand(xoverMemoryhighpassCommmand3);
             }
@@ -719,21 +719,21 @@ namespace DaldeLor.Logic {
                 ParametricEq selectedBand = DSPDevice.GetInstance().SelectedChannel.Bands.ElementAt<ParametricEq>(bandId);
                 int finalFo = selectedBand.Fo + ((selectedBand.Fo * bandDelta) / 100);
                 double[] bandEqCoeffs = ParametricEq.ComputeParametricCoeffs(bandGain, finalFo, (float)bandQ, false);
-                Dictionary<String, Object> mshMemoryBandsParameters = new Dictionary<string, object>();
+                Dictionary<String, Object> bandsMemoryParameters = new Dictionary<string, object>();
 
 
-                mshMemoryBandsParameters.Add("qFactorStep", ParametricEq.StepForQFactor(bandQ));
-                mshMemoryBandsParameters.Add("deltaStep", ParametricEq.StepForDelta(bandDelta));
-                mshMemoryBandsParameters.Add("gainStep", ParametricEq.StepForGain(bandGain));
-                mshMemoryBandsParameters.Add("slot", 0);
-                mshMemoryBandsParameters.Add("eq", selectedBand);
-                mshMemoryBandsParameters.Add("coeffs", bandEqCoeffs);
-                mshMemoryBandsParameters.Add("notRemove", true);
-                mshMemoryBandsParameters.Add("channelMask", chMask);
+                bandsMemoryParameters.Add("qFactorStep", ParametricEq.StepForQFactor(bandQ));
+                bandsMemoryParameters.Add("deltaStep", ParametricEq.StepForDelta(bandDelta));
+                bandsMemoryParameters.Add("gainStep", ParametricEq.StepForGain(bandGain));
+                bandsMemoryParameters.Add("slot", 0);
+                bandsMemoryParameters.Add("eq", selectedBand);
+                bandsMemoryParameters.Add("coeffs", bandEqCoeffs);
+                bandsMemoryParameters.Add("notRemove", true);
+                bandsMemoryParameters.Add("channelMask", chMask);
 
                 
 
-                Command MemoryBandParametricEQCommand = new Command(CommandType.SetBandConfiguration, mshMemoryBandsParameters);
+                Command MemoryBandParametricEQCommand = new Command(CommandType.SetBandConfiguration, bandsMemoryParameters);
                 MemoryBandParametricEQCommand.TypeChange = TypeChangeEnum.NoneChange;
                 Connector.GetInstance().sendCommand(MemoryBandParametricEQCommand);
 
@@ -752,20 +752,20 @@ namespace DaldeLor.Logic {
                 ParametricEq selectedBand = DSPDevice.GetInstance().SelectedChannel.FreeBands.ElementAt<ParametricEq>(bandId);
                 int finalFo = selectedBand.Fo + ((selectedBand.Fo * bandDelta) / 100);
                 double[] bandEqCoeffs = ParametricEq.ComputeParametricCoeffs(bandGain, finalFo, (float)bandQ, false);
-                Dictionary<String, Object> mshMemoryFreeBandsParameters = new Dictionary<string, object>();
+                Dictionary<String, Object> freeBandsMemoryParameters = new Dictionary<string, object>();
 
 
-                mshMemoryFreeBandsParameters.Add("qFactorStep", ParametricEq.StepForQFactor(bandQ));
-                mshMemoryFreeBandsParameters.Add("deltaStep", ParametricEq.StepForDelta(bandDelta));
-                mshMemoryFreeBandsParameters.Add("gainStep", ParametricEq.StepForGain(bandGain));
-                mshMemoryFreeBandsParameters.Add("slot", 0);
-                mshMemoryFreeBandsParameters.Add("eq", selectedBand);
-                mshMemoryFreeBandsParameters.Add("coeffs", bandEqCoeffs);
-                mshMemoryFreeBandsParameters.Add("notRemove", true);
-                mshMemoryFreeBandsParameters.Add("channelMask", chMask);
+                freeBandsMemoryParameters.Add("qFactorStep", ParametricEq.StepForQFactor(bandQ));
+                freeBandsMemoryParameters.Add("deltaStep", ParametricEq.StepForDelta(bandDelta));
+                freeBandsMemoryParameters.Add("gainStep", ParametricEq.StepForGain(bandGain));
+                freeBandsMemoryParameters.Add("slot", 0);
+                freeBandsMemoryParameters.Add("eq", selectedBand);
+                freeBandsMemoryParameters.Add("coeffs", bandEqCoeffs);
+                freeBandsMemoryParameters.Add("notRemove", true);
+                freeBandsMemoryParameters.Add("channelMask", chMask);
 
 
-                Command MemoryBandParametricEQCommand = new Command(CommandType.SetFreeBandConfiguration, mshMemoryFreeBandsParameters);
+                Command MemoryBandParametricEQCommand = new Command(CommandType.SetFreeBandConfiguration, freeBandsMemoryParameters);
                 MemoryBandParametricEQCommand.TypeChange = TypeChangeEnum.NoneChange;
                 Connector.GetInstance().sendCommand(MemoryBandParametricEQCommand);
 
