@@ -50,9 +50,9 @@ namespace DaldeLor.Logic
             Dictionary<string, object> dict = new Dictionary<string, object>();
             dict.Add("channel", fromChannel);
             dict.Add("headerCh", fromChannel);
-            Command getKA = new Command(CommandType.KeepAliveCommand, dict);
-            getKA.TypeChange = TypeChangeEnum.ChannelConfigurationCopied;
-            Connector.GetInstance().sendCommand(getKA);
+            Command keepAliveCommand = new Command(CommandType.KeepAliveCommand, dict);
+            keepAliveCommand.TypeChange = TypeChangeEnum.ChannelConfigurationCopied;
+            Connector.GetInstance().sendCommand(keepAliveCommand);
         }
         private void SendOutType(Channel fromChannel, Channel toChannel)
         {

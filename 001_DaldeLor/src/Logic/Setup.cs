@@ -94,15 +94,15 @@ namespace DaldeLor.Logic
 			for (var i = 0; i < refAnalogInput.Weights.Count; i++)
 			{
 				var weightForOutput = (ArrayList) refAnalogInput.Weights[i];
-				var wFOutTemp = new ArrayList();
+				var outputWeights = new ArrayList();
 
 				for (var j = 0; j < weightForOutput.Count; j++)
 				{
 					var weight = (int) weightForOutput[j];
-					wFOutTemp.Add(weight);
+					outputWeights.Add(weight);
 				}
 
-				analogRoutingList.Add(wFOutTemp);
+				analogRoutingList.Add(outputWeights);
 			}
 
 			configuration.Add("routing", analogRoutingList);
@@ -112,15 +112,15 @@ namespace DaldeLor.Logic
 			for (var i = 0; i < refUSBInput.Weights.Count; i++)
 			{
 				var weightForOutput = (ArrayList) refUSBInput.Weights[i];
-				var wFOutTemp = new ArrayList();
+				var outputWeights = new ArrayList();
 
 				for (var j = 0; j < weightForOutput.Count; j++)
 				{
 					var weight = (int) weightForOutput[j];
-					wFOutTemp.Add(weight);
+					outputWeights.Add(weight);
 				}
 
-				usbRoutingList.Add(wFOutTemp);
+				usbRoutingList.Add(outputWeights);
 			}
 
 			configuration.Add("usbRouting", usbRoutingList);
@@ -130,15 +130,15 @@ namespace DaldeLor.Logic
 			for (var i = 0; i < refToslInput.Weights.Count; i++)
 			{
 				var weightForOutput = (ArrayList) refToslInput.Weights[i];
-				var wFOutTemp = new ArrayList();
+				var outputWeights = new ArrayList();
 
 				for (var j = 0; j < weightForOutput.Count; j++)
 				{
 					var weight = (int) weightForOutput[j];
-					wFOutTemp.Add(weight);
+					outputWeights.Add(weight);
 				}
 
-				toslRoutingList.Add(wFOutTemp);
+				toslRoutingList.Add(outputWeights);
 			}
 
 			configuration.Add("toslinkRouting", toslRoutingList);
@@ -273,8 +273,8 @@ namespace DaldeLor.Logic
 				var dates = new JavaScriptSerializer();
 				var configurationDic = dates.Deserialize<Dictionary<string, object>>(conf_to_string);
 				var usbRouting = (ArrayList) configurationDic["usbRouting"];
-				var ustRoutingTemp = new ArrayList(usbRouting);
-				configuration.Add("usbRouting", ustRoutingTemp);
+				var usbRoutingCopy = new ArrayList(usbRouting);
+				configuration.Add("usbRouting", usbRoutingCopy);
 			}
 
 			var rautingUsb = (ArrayList) configuration["usbRouting"];

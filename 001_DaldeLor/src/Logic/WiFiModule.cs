@@ -140,15 +140,15 @@ namespace DaldeLor.Logic
                 IPAddress mask = getSubnetMask(add);
                 byte[] address = add.GetAddressBytes();
                 byte[] networkMask = mask.GetAddressBytes();
-                int[] awh = new int[4];
-                awh[0] = address[0] & networkMask[0];
-                awh[1] = address[1] & networkMask[1];
-                awh[2] = address[2] & networkMask[2];
-                awh[3] = 1;
+                int[] moduleOctets = new int[4];
+                moduleOctets[0] = address[0] & networkMask[0];
+                moduleOctets[1] = address[1] & networkMask[1];
+                moduleOctets[2] = address[2] & networkMask[2];
+                moduleOctets[3] = 1;
                 string value = "";
-                for (int i = 0; i < awh.Length; i++)
+                for (int i = 0; i < moduleOctets.Length; i++)
                 {
-                    int num = awh[i];
+                    int num = moduleOctets[i];
                     value = value + num.ToString();
                     if (i < 3)
                         value = value + ".";

@@ -174,16 +174,16 @@ namespace DaldeLor.Logic.Channels
         }
         public ParametricEq getEquivalentFreeEq(ParametricEq eq)
         {
-            ParametricEq equi = null;
+            ParametricEq equivalent = null;
             foreach (ParametricEq parametricEq in freeBands)
             {
                 if (parametricEq.Fo == eq.Fo)
                 {
-                    equi = parametricEq;
+                    equivalent = parametricEq;
                     break;
                 }
             }
-            return equi;
+            return equivalent;
         }
         public List<BodePairValues> getEQsTransferFunction(bool bypassActive)
         {

@@ -375,10 +375,10 @@ namespace ELTETO.Graphic.Panels
             // throw.
             for (int i = 0; i < weigts.Count; i++)
             {
-                ArrayList weklist = (ArrayList)weigts[i];
+                ArrayList rowWeights = (ArrayList)weigts[i];
                 // Whatever Helper.summIntInArray returns for the row is both shown as the row
                 // total and used to work out the unused headroom below.
-                int totalWeight = Helper.summIntInArray(weklist);
+                int totalWeight = Helper.summIntInArray(rowWeights);
                 // The headroom is negative if the device already reports more than 100 for the
                 // row, and every limit in that row then drops below its cell's current weight.
                 int differenceFrom100 = 100 - totalWeight;
@@ -387,10 +387,10 @@ namespace ELTETO.Graphic.Panels
                 label.Content = totalWeight.ToString();
 
                 ArrayList controllersWeights = (ArrayList)routingWeights[i];
-                for (int j = 0; j < weklist.Count; j++)
+                for (int j = 0; j < rowWeights.Count; j++)
                 {
                     RoutingWeight controller = (RoutingWeight)controllersWeights[j];
-                    int weght = (int)weklist[j];
+                    int weght = (int)rowWeights[j];
 
                     // Each cell may rise by the row's unused headroom. For a row of 30, 20, 0, 0,
                     // 0, 0 the total is 50 and the headroom is 50, so the limits become 80, 70,

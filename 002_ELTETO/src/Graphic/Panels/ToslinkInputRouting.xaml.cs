@@ -216,16 +216,16 @@ namespace ELTETO.Graphic.Panels
 				int dispBuff = 100 - totalRout;
 				Label totalLabel = (Label)this.totalsLists[j];
 				totalLabel.Content = totalRout.ToString();
-				ArrayList rouWights = (ArrayList)this.routingWeights[j];
+				ArrayList rowWeights = (ArrayList)this.routingWeights[j];
 				for(int i = 0; i < chWeight.Count; i++)
 				{
-					RoutingWeight routWigth = (RoutingWeight)rouWights[i];
+					RoutingWeight routingWeight = (RoutingWeight)rowWeights[i];
 					int weight = (int)chWeight[i];
 					// Each slider may rise only by the shared headroom. For example, with weights
 					// 30 and 50 the total is 80 and the headroom is 20, so the limits become 50
 					// and 70 and neither slider can push the total past 100.
-					routWigth.UpperLimit = weight + dispBuff;
-					routWigth.Weight = weight;
+					routingWeight.UpperLimit = weight + dispBuff;
+					routingWeight.Weight = weight;
 				}
 			}
 		}

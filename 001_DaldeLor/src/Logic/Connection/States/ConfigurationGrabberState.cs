@@ -592,13 +592,13 @@ namespace DaldeLor.Logic.Connection.States
 								int tempDelta = buffer[10 + i + 1];
 								int tempGain = buffer[10 + i + 2];
 
-								Dictionary<string, int> dicb = new Dictionary<string, int>();
-								dicb.Add("bandIndex", bandInicial);
-								dicb.Add("q", tempQ);
-								dicb.Add("delta", tempDelta);
-								dicb.Add("gain", tempGain);
+								Dictionary<string, int> bandValues = new Dictionary<string, int>();
+								bandValues.Add("bandIndex", bandInicial);
+								bandValues.Add("q", tempQ);
+								bandValues.Add("delta", tempDelta);
+								bandValues.Add("gain", tempGain);
 
-								bandsPerChannel.Add(dicb);
+								bandsPerChannel.Add(bandValues);
 
 								bandInicial++;
 
@@ -648,13 +648,13 @@ namespace DaldeLor.Logic.Connection.States
 								int tempDelta = buffer[10 + i + 1];
 								int tempGain = buffer[10 + i + 2];
 
-								Dictionary<string, int> dicb = new Dictionary<string, int>();
-								dicb.Add("bandIndex", bandInicialFree);
-								dicb.Add("q", tempQ);
-								dicb.Add("delta", tempDelta);
-								dicb.Add("gain", tempGain);
+								Dictionary<string, int> bandValues = new Dictionary<string, int>();
+								bandValues.Add("bandIndex", bandInicialFree);
+								bandValues.Add("q", tempQ);
+								bandValues.Add("delta", tempDelta);
+								bandValues.Add("gain", tempGain);
 
-								bandsFreePerChannel.Add(dicb);
+								bandsFreePerChannel.Add(bandValues);
 
 								bandInicialFree++;
 
