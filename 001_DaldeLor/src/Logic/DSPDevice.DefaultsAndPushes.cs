@@ -251,33 +251,33 @@ namespace DaldeLor.Logic {
       var optionsDataFromDSP = new Dictionary<string, object>();
 
       switch (commandID) {
-        case 10:
+        case Constants.kDataFromDSPRMSReadback:
           optionsDataFromDSP.Add("typeChange", Connection.DataFromDSP.DataFromDSPRMSReadback);
           if (dataValues != null)
             optionsDataFromDSP.Add("kDSPRMSReadbackValues", dataValues["kDSPRMSReadbackValues"]);
           break;
-        case 26:
+        case Constants.kDataFromDSPOUTRMSReadback:
           optionsDataFromDSP.Add("typeChange", Connection.DataFromDSP.DataFromDSPOUTRMSReadback);
           if (dataValues != null) {
             optionsDataFromDSP.Add("kDSPRMSPowerReadbackValues", dataValues["kDSPRMSPowerReadbackValues"]);
             optionsDataFromDSP.Add("kDSPRMSReadbackValues", dataValues["kDSPRMSReadbackValues"]);
           }
           break;
-        case 11:
+        case Constants.kDataFromDSPInputClipping:
           optionsDataFromDSP.Add("typeChange", Connection.DataFromDSP.DataFromDSPInputClipping);
           if (dataValues != null) {
             inputClippingStatus = ((int)dataValues["kDSPInputClippingValues"]) == 1;
             optionsDataFromDSP.Add("kDSPInputClippingValues", dataValues["kDSPInputClippingValues"]);
           }
           break;
-        case 35:
+        case Constants.kDataFromDSPVolumeChange:
           optionsDataFromDSP.Add("typeChange", Connection.DataFromDSP.DataFromDSPVolumeChange);
           if (dataValues != null) {
             masterVolume = (int)dataValues["masterVolume"];
             subVolume = (int)dataValues["subVolume"];
           }
           break;
-        case 16:
+        case Constants.kDataFromDSPInputChange:
           optionsDataFromDSP.Add("typeChange", Connection.DataFromDSP.DataFromDSPInputChange);
           if (dataValues != null) {
             Inputs.Input input = null;
@@ -293,13 +293,13 @@ namespace DaldeLor.Logic {
             currentInput = input;
           }
           break;
-        case 3:
+        case Constants.kDataFromDSPPresetChange:
           optionsDataFromDSP.Add("typeChange", Connection.DataFromDSP.DataFromDSPPresetChange);
           if (dataValues != null) {
             optionsDataFromDSP.Add("slot", dataValues["slot"]);
           }
           break;
-        case 34:
+        case Constants.kDataFromDSPMutingChange:
           optionsDataFromDSP.Add("typeChange", Connection.DataFromDSP.DataFromDSPMutingChange);
 
           if (dataValues != null) {
@@ -311,7 +311,7 @@ namespace DaldeLor.Logic {
             }
           }
           break;
-        case 128:
+        case Constants.kDataFromDSPChipStatusChange:
           optionsDataFromDSP.Add("typeChange", Connection.DataFromDSP.DataFromDSPChipStatus);
           Logic.Channels.Channel chip1A = (Logic.Channels.Channel)channels[0];
           Logic.Channels.Channel chip1B = (Logic.Channels.Channel)channels[1];
@@ -383,7 +383,7 @@ namespace DaldeLor.Logic {
           chip4B.SpeakerStatus = status8;
 
           break;
-        case 136:
+        case Constants.kDataFromDSPBatteryTempStatusChange:
           optionsDataFromDSP.Add("typeChange", Connection.DataFromDSP.DataFromDSPBatteryTempStatus);
 
           temperatureLevel = (double)dataValues["kDSPTempBoardValue"];
