@@ -276,14 +276,14 @@ namespace DaldeLor.Logic
 				}
 			}
 
-			int result = 1299 - maxDelay;
+			int result = Constants.kMaxDelayTick - maxDelay;
 
 			return result;
 		}
 
 		public int getMinDeltaDelayForChannelGroup(DelayGroupEnum group)
 		{
-			int minDelay = 1299;
+			int minDelay = Constants.kMaxDelayTick;
 
 			foreach (Channel channel in channels) 
 			{
@@ -309,14 +309,14 @@ namespace DaldeLor.Logic
 				}
 			}
 
-			int result = 229 - maxDelay;
+			int result = Constants.kMaxFreeDelayTick - maxDelay;
 
 			return result;
 		}
 
 		public int getMinDeltaFreeDelayForChannelGroup(DelayGroupEnum group)
 		{
-			int minDelay = 229;
+			int minDelay = Constants.kMaxFreeDelayTick;
 
 			foreach (Channel channel in channels) 
 			{

@@ -349,7 +349,7 @@ namespace DaldeLor.Logic
 					throw ex;
 				}
 
-				if (delay > 1299) channel["delay"] = delay = 1299;
+				if (delay > Constants.kMaxDelayTick) channel["delay"] = delay = Constants.kMaxDelayTick;
 
 
 				if (phase != 0 && phase != 1)
@@ -548,7 +548,7 @@ namespace DaldeLor.Logic
 					throw ex;
 				}
 
-				if (freeDelay < 0 || freeDelay > 229)
+				if (freeDelay < 0 || freeDelay > Constants.kMaxFreeDelayTick)
 				{
 					var ex = new Exception("Invalid configuration");
 					Console.WriteLine("free delay error");

@@ -352,7 +352,7 @@ namespace ELTETO.Page
                         status = false;
                         break;
                     }
-                    else if (chID != -1 && compDelay > 1299)
+                    else if (chID != -1 && compDelay > DaldeLor.Constants.kMaxDelayTick)
                     {
                         Channel ch = (Channel)listOfChannel[chID];
                         string aliasOrID = ch.Alias != null ? ch.Alias : LocalizerStrings.LocalizeString("Channel", "Channel") + " " + (ch.ChannelTag + 1);

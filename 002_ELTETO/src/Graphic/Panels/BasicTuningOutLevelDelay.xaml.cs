@@ -169,7 +169,7 @@ namespace ELTETO.Graphic.Panels
                 Setup currentSetup = DSPDevice.GetInstance().SelectedSetup;
                 Channel currentChannel = DSPDevice.GetInstance().SelectedChannel;
 
-                delayKnob.Ticks = 229;
+                delayKnob.Ticks = Constants.kMaxFreeDelayTick;
                 // The tick is the raw FreeDelay value with no offset, and DelayKnob_rotationEvent
                 // sends the tick straight back unchanged.
                 delayKnob.Tick = currentChannel.FreeDelay;

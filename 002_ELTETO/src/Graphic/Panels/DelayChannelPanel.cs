@@ -163,12 +163,12 @@ namespace ELTETO.Graphic.Panels
             // range and Tick its position within it.
             if (!delayKnob.IsDragging() && selectedSetup.areChangesAllowed())
             {
-                delayKnob.Ticks = 1299;
+                delayKnob.Ticks = DaldeLor.Constants.kMaxDelayTick;
                 delayKnob.Tick = myChannel.Delay;
             }
             else if (!delayKnob.IsDragging() && !selectedSetup.areChangesAllowed())
             {
-                delayKnob.Ticks = 229;
+                delayKnob.Ticks = DaldeLor.Constants.kMaxFreeDelayTick;
                 delayKnob.Tick = myChannel.FreeDelay;
             }
             // Limits are fractions of the knob's full range, so a channel without a group can use
@@ -185,22 +185,22 @@ namespace ELTETO.Graphic.Panels
                 // with deltas of 200 up and 100 down gives limits 800/1299 ≈ 0.616 and 500/1299 ≈
                 // 0.385.
                 double deltaUpperLimit = DSPDevice.GetInstance().getMaxDeltaDelayForChannelGroup(myChannel.ChannelGroup);
-                double upperLimit = ((double)myChannel.Delay + deltaUpperLimit) / 1299.0;
+                double upperLimit = ((double)myChannel.Delay + deltaUpperLimit) / DaldeLor.Constants.kMaxDelayTick;
                 delayKnob.UpperLimit = upperLimit;
 
                 double deltaLowerLimit = DSPDevice.GetInstance().getMinDeltaDelayForChannelGroup(myChannel.ChannelGroup);
-                double lowerLimit = ((double)myChannel.Delay - deltaLowerLimit) / 1299.0;
+                double lowerLimit = ((double)myChannel.Delay - deltaLowerLimit) / DaldeLor.Constants.kMaxDelayTick;
                 delayKnob.Lowerimit = lowerLimit;
             }
             else if (!selectedSetup.areChangesAllowed())
             {
                 // Same limits for FreeDelay, divided by its 229 ticks.
                 double deltaFreeUpperLimit = DSPDevice.GetInstance().getMaxDeltaFreeDelayForChannelGroup(myChannel.ChannelGroup);
-                double freeUpperLimit = ((double)myChannel.FreeDelay + deltaFreeUpperLimit) / 229.0;
+                double freeUpperLimit = ((double)myChannel.FreeDelay + deltaFreeUpperLimit) / DaldeLor.Constants.kMaxFreeDelayTick;
                 delayKnob.UpperLimit = freeUpperLimit;
 
                 double deltaFreeLowerLimit = DSPDevice.GetInstance().getMinDeltaFreeDelayForChannelGroup(myChannel.ChannelGroup);
-                double freeLowerLimit = ((double)myChannel.FreeDelay - deltaFreeLowerLimit) / 229.0;
+                double freeLowerLimit = ((double)myChannel.FreeDelay - deltaFreeLowerLimit) / DaldeLor.Constants.kMaxFreeDelayTick;
                 delayKnob.Lowerimit = freeLowerLimit;
             }
         }
@@ -258,9 +258,9 @@ namespace ELTETO.Graphic.Panels
                 if (channel.ChannelGroup == groupId && groupId != DelayGroupEnum.No_Group)
                 {
                     int newValue = channel.Delay + delta;
-                    if (newValue > 1299)
+                    if (newValue > DaldeLor.Constants.kMaxDelayTick)
                     {
-                        newValue = 1299;
+                        newValue = DaldeLor.Constants.kMaxDelayTick;
                     }
                     if (newValue < 0)
                     {
@@ -295,9 +295,9 @@ namespace ELTETO.Graphic.Panels
                 if (channel.ChannelGroup == groupId && groupId != DelayGroupEnum.No_Group)
                 {
                     int newValue = channel.FreeDelay + delta;
-                    if (newValue > 229)
+                    if (newValue > DaldeLor.Constants.kMaxFreeDelayTick)
                     {
-                        newValue = 229;
+                        newValue = DaldeLor.Constants.kMaxFreeDelayTick;
                     }
                     if (newValue < 0)
                     {

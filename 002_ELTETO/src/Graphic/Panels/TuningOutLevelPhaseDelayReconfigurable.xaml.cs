@@ -287,14 +287,14 @@ namespace ELTETO.Graphic.Panels
                 {
                     // In this mode the knob has 1299 steps and its tick equals the raw Delay
                     // value; for example, Delay 960 gives tick 960.
-                    delayKnob.Ticks = 1299;
+                    delayKnob.Ticks = Constants.kMaxDelayTick;
                     delayKnob.Tick = selectedChannel.Delay;
                 }
                 else
                 {
                     // In the other mode the range shrinks to 229 steps and the knob follows
                     // FreeDelay.
-                    delayKnob.Ticks = 229;
+                    delayKnob.Ticks = Constants.kMaxFreeDelayTick;
                     delayKnob.Tick = selectedChannel.FreeDelay;
                 }
             }
