@@ -28,6 +28,16 @@ namespace DaldeLor.Tests
                 module.checkWiFiConnection();
                 Assert.True(WiFiModule.IsConnectedToDSPWifi());
                 DeviceSession.Wait(() => module.getModuleVersion() == "1.7" && module.getModuleMACAddress() == s.Module.MacAddress);
+                // A whole-number version comes as a JSON integer, or as 2.0.
+                foreach (decimal whole in new[] { 2m, 3.0m })
+                {
+                    s.Module.Settings["ssid"] = "HomeNetwork";
+                    module.checkWiFiConnection();
+                    s.Module.Settings["ssid"] = "IXVEVIK-MELMEDEX-1234";
+                    s.Module.Version = whole;
+                    module.checkWiFiConnection();
+                    DeviceSession.Wait(() => module.getModuleVersion() == (int)whole + ".0");
+                }
 
                 s.Dsp.Live[0x21][4] = 9;
                 s.Dsp.Settings[0x23] = new byte[] { 24, 6 };

@@ -75,6 +75,17 @@ namespace DaldeLor.Tests
             Assert.Equal(count, levels.Count);
         }
 
+        // Each output level comes as a whole byte, counted in 255ths, and a 24-bit fraction.
+        [Fact]
+        public void OutputLevelsCountTheirFirstByte()
+        {
+            byte[] frame = new byte[40];
+            frame[3] = 0x1A;
+            frame[7] = 0x80;
+            var levels = (ArrayList)Command.DataValuesForBufferFromDSP(frame)["kDSPRMSReadbackValues"];
+            Assert.Equal(20 * Math.Log10(128 / 255.0) + 2.1, (double)levels[0], 3);
+        }
+
         [Fact]
         public void ClippingChipsSpeakersBatteryAndTemperatureReachTheModel()
         {

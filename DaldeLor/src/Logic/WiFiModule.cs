@@ -667,8 +667,8 @@ namespace DaldeLor.Logic
                 response.Close();
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                 Dictionary<string, object> jsonObj = serializer.Deserialize<Dictionary<string, object>>(responseFromServer);
-                Decimal result = (Decimal)jsonObj["version"];
-                version = Decimal.ToDouble(result).ToString(CultureInfo.InvariantCulture);
+                Decimal result = Convert.ToDecimal(jsonObj["version"]);
+                version = Decimal.ToDouble(result).ToString("0.0##############", CultureInfo.InvariantCulture);
 
                 // Ceck if module has some news
                 // Last local version

@@ -59,7 +59,7 @@ namespace DaldeLor.Logic.Connection
                     RMSPowerValues.Add(resultValuePower/(Math.Pow(2, 24) - 1));
 
                     int resultValuedBV = (b2 << 16) + (b3 << 8) + (b4);
-                    double dBV = b1 / 0xFF;
+                    double dBV = (double)b1 / 0xFF;
                     dBV = dBV + resultValuedBV / Math.Pow(2, 24);
                     RMSdBVValues.Add(20 * Math.Log10(dBV) + 2.1);
                 }

@@ -73,8 +73,8 @@ namespace ELTETO.Graphic.Panels
             presetButton.State = ButtonState.Selected;
             if (!presetButton.Setup.haveConfiguration())
             {
-                presetButton0.Setup.updateConfiguration();
-                presetButton0.Setup.Changed = false;
+                presetButton.Setup.updateConfiguration();
+                presetButton.Setup.Changed = false;
             }
         }
 
